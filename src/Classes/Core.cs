@@ -1,0 +1,8 @@
+using System.Web;
+
+namespace Ecommerce.Classes
+{
+    public class Core
+    {
+    }
+}

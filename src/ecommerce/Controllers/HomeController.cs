@@ -1,0 +1,309 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Net;
+using System.Net.Mail;
+using System.Web;
+using System.Web.Mvc;
+
+namespace ecommerce.Controllers
+{
+    public class HomeController : Controller
+    {
+        ecommerce.Models.Database1Entities3 db = new ecommerce.Models.Database1Entities3();
+        ecommerce.Models.Database1Entities5 db1 = new Models.Database1Entities5();
+        public bool flag;
+        int count;
+         public ActionResult Index()
+        {
+            
+            return View();
+        }
+        public ActionResult Mens()
+        {
+            return View();
+        }
+        public ActionResult Checkout(int id = 0)
+        {
+            ecommerce.Models.Product prouduct = db1.Products.Find(id);
+            if (prouduct != null)
+            {
+                if (Session["Add1"] == "100")
+                {
+                    Session["Add1"] = prouduct.Id;
+                }
+                else if (Session["Add2"] == "100")
+                {
+                    Session["Add2"] = prouduct.Id;
+                }
+                else if (Session["Add3"] == "100")
+                {
+                    Session["Add3"] = prouduct.Id;
+                }
+                else if (Session["Add4"] == "100")
+                {
+                    Session["Add4"] = prouduct.Id;
+                    count++;
+                }
+                else if (Session["Add5"] == "100")
+                {
+                    Session["Add5"] = prouduct.Id;
+                    count++;
+                }
+                else if (Session["Add6"] == "100")
+                {
+                    Session["Add6"] = prouduct.Id;
+                    count++;
+                }
+                return RedirectToAction("Index");
+            }
+            else
+            {
+                return View();
+            }
+        }
+        [HttpPost, ActionName("Checkout")]
+        public ActionResult CheckOutTop()
+        {
+            return View();
+        }
+        public ActionResult Codes()
+        {
+            return View();
+        }
+        public ActionResult Contact()
+        {
+            return View();
+        }
+
+
+
+        [HttpPost, ActionName("Contact")]
+        public ActionResult ContactOnPage()
+        {
+
+            // used for gmail email.
+            string to = "shop.owner@mail.example";
+
+            string from = Request["Email"].ToString();
+            string message = Request["Message"];
+            string subject = Request["Email"].ToString();
+            using (MailMessage mm = new MailMessage(from, to))
+            {
+                mm.Body = message;
+                mm.Subject = subject;
+
+                mm.IsBodyHtml = false;
+                SmtpClient smtp = new SmtpClient();
+                smtp.Host = "smtp.gmail.com";
+                smtp.EnableSsl = true;
+                NetworkCredential NetworkCred = new NetworkCredential("shop.owner@mail.example", "<smtp-password>");
+                smtp.UseDefaultCredentials = true;
+                smtp.Credentials = NetworkCred;
+                smtp.Port = 587;
+                smtp.Send(mm);
+                ViewBag.Message = "Email Sent";
+                return RedirectToAction("Index");
+            }
+        }
+        [HttpPost]
+        public ActionResult Create()
+        {
+            if (ModelState.IsValid)
+            {
+                string email = Request["email"].ToString();
+                string pass = Request["pass1"].ToString();
+                ecommerce.Models.signup users = new ecommerce.Models.signup()
+                {
+                    Email = email,
+                    Password = pass,
+                };
+                db.signups.Add(users);
+                db.SaveChanges();
+                return RedirectToAction("Index");
+            }
+            else
+            {
+                return RedirectToAction("Contact");
+            }
+        }
+        [HttpPost]
+        public ActionResult Create1(Models.signup signup)
+        {
+            signup.Id = 1;
+            string pass2 = Request["pass2"].ToString();
+            if (ModelState.IsValid && signup.Password == pass2)
+            {
+                db.signups.Add(signup);
+                db.SaveChanges();
+                flag = true;
+                Session["Item"] = null;
+                return RedirectToAction("Index");
+            }
+            else
+            {
+                return RedirectToAction("Register", "Home");
+            }
+
+        }
+        [HttpPost]
+        public ActionResult Login(Models.signup signup)
+        {
+            string email = Request["Email"].ToString();
+            string pass = Request["Pass"].ToString();
+            Models.signup users = db.signups.Where(a => a.Email.Equals(email) && a.Password.Equals(pass)).FirstOrDefault();
+            if (users != null)
+            {
+
+                if (users.Email.ToString() == "admin@mail.example" && users.Password.ToString() == "<admin-password>")
+                {
+                    Session["Email"] = users.Email.ToString();
+                    Session["Password"] = users.Password.ToString();
+                    return RedirectToAction("../Home1");
+                }
+                else {
+                    Session["User"] = "Yes";
+                    Session["Email"] = users.Email.ToString();
+                    Session["Password"] = users.Password.ToString();
+                    Session["Add1"] = "100";
+                    Session["Add2"] = "100";
+                    Session["Add3"] = "100";
+                    Session["Add4"] = "100";
+                    Session["Add5"] = "100";
+                    Session["Add6"] = "100";
+
+                    return RedirectToAction("Index");
+                }
+            }
+            else
+            {
+                return RedirectToAction("Index");
+            }
+
+        }
+        public ActionResult Electronics()
+        {
+
+            return View();
+
+
+        }
+        public ActionResult Single(int id = 10)
+        {
+            Models.Product product = db1.Products.Find(id);
+            if (product == null)
+            {
+                return HttpNotFound();
+            }
+            return View(product);
+
+
+        }
+        public ActionResult Womens()
+        {
+            return View();
+        }
+        public ActionResult Logout()
+        {
+            Session["Email"] = null;
+            Session["Password"] = null;
+            Session["User"] = null;
+            Session["Add"] = null;
+            return RedirectToAction("Index");
+        }
+        public ActionResult Register()
+        {
+            return View();
+        }
+        [HttpPost]
+        public ActionResult Search()
+        {
+            string name = Request["search"].ToString();
+            var row = db1.Products.Where(u => u.Name ==name).FirstOrDefault();
+            if (row == null)
+            {
+                return RedirectToAction("Index");
+            }
+            else { 
+            return RedirectToAction("Single", "Home", new { id = row.Id });
+            }
+        }
+        public ActionResult Delete(int id = 0)
+        {  
+            if((Convert.ToInt32(Session["Add1"])==id))
+            {
+                Session["Add1"] = "100";
+                return RedirectToAction("Checkout", "Home");
+            }
+             else if ((Convert.ToInt32(Session["Add2"])==id))
+            {
+                Session["Add2"] = "100";
+            }
+            if ((Convert.ToInt32(Session["Add3"]) == id))
+            {
+                Session["Add3"] = "100";
+            }
+            if ((Convert.ToInt32(Session["Add4"]) == id))
+            {
+                Session["Add4"] = "100";
+            }
+            if ((Convert.ToInt32(Session["Add5"]) == id))
+            {
+                Session["Add5"] = "100";
+            }
+
+            if ((Convert.ToInt32(Session["Add6"]) == id))
+            {
+                Session["Add6"] = "100";
+            }
+  
+            return RedirectToAction("Checkout", "Home");
+
+        }
+        public ActionResult Purchase()
+        {
+           
+            return View();
+        }
+        public ActionResult ForgetPassword()
+        {
+            return View();
+        }
+        [HttpPost]
+        public ActionResult ForgetPassword1()
+        {
+            string to = Request["Email"].ToString();
+
+            string from = "shop.owner@mail.example";
+            string subject = "Recover account";
+            string pass1=Request["Pass1"].ToString();
+            string pass2=Request["Pass2"].ToString();
+            string message = "Your new password:" + pass1;
+            using (MailMessage mm = new MailMessage(from, to))
+            {
+                mm.Subject = subject;
+                mm.Body =message;
+
+                mm.IsBodyHtml = false;
+                SmtpClient smtp = new SmtpClient();
+                smtp.Host = "smtp.gmail.com";
+                smtp.EnableSsl = true;
+                NetworkCredential NetworkCred = new NetworkCredential("shop.owner@mail.example", "<smtp-password>");
+                smtp.UseDefaultCredentials = true;
+                smtp.Credentials = NetworkCred;
+                smtp.Port = 587;
+                smtp.Send(mm);
+                var row = db.signups.Where(u => u.Email == to).FirstOrDefault();
+                if (row != null)
+                {
+                    row.Password = pass1;
+                    db.Entry(row).State = EntityState.Modified;
+                    db.SaveChanges();
+
+                }
+                return RedirectToAction("Index");
+                
+            }
+        }
+    }
+}

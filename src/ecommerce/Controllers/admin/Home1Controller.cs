@@ -1,0 +1,245 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Mvc.Async;
+using ecommerce.Models;
+
+namespace ecommerce.Controllers.admin
+{
+    public class Home1Controller : Controller
+    {
+        Database1Entities3 db = new Database1Entities3();
+        Database1Entities5 db1 = new Database1Entities5();
+        Database1Entities6 db2 = new Database1Entities6();
+
+        public ActionResult Index()
+        {
+            return View();
+        }
+
+        public ActionResult Users()
+        {
+            return View(db.signups.ToList());
+        }
+
+        public ActionResult Create()
+        {
+            return View();
+
+        }
+
+        [HttpPost]
+        public ActionResult Index(HttpPostedFileBase file)
+        {
+            Database1Entities5 db1 = new Database1Entities5();
+          
+            string fileName = Request["Name"].ToString();
+            string price = Request["Price"].ToString();
+            var row= db1.Products.Where(u => u.Name == fileName).FirstOrDefault();
+
+            if (row==null)
+            {
+                if (file != null && file.ContentLength > 0)
+                {
+                    try
+                    {
+                        string path = System.IO.Path.Combine(Server.MapPath("~/Content/files/"), System.IO.Path.GetFileName(file.FileName));
+                        file.SaveAs(path);
+                        ViewBag.Message = "File uploaded successfully";
+                        Product product = new Product();
+                        product.Name = fileName;
+                        product.Price = price;
+                        product.Image = System.IO.Path.GetFileName(file.FileName);
+                        product.IsDeleted = "No";
+                        if (ModelState.IsValid)
+                        {
+                            db1.Products.Add(product);
+                            db1.SaveChanges();
+
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ViewBag.Message = "ERROR:" + ex.Message.ToString();
+                    }
+                }
+                else
+                {
+                    ViewBag.Message = "You have not specified a file.";
+                }
+            }
+            
+            else
+            {
+                row.IsDeleted = "No";
+               
+                db1.Entry(row).State = EntityState.Modified;
+                db1.SaveChanges();
+            }
+
+           
+            return View();
+        }
+
+
+        public ActionResult Display()
+        {
+            return View();
+        }
+
+        public ActionResult Delete(int id = 0)
+        {
+            Product pro = db1.Products.Find(id);
+            if (pro == null)
+            {
+                return HttpNotFound();
+            }
+            return View(pro);
+        }
+
+        [HttpPost, ActionName("Delete")]
+        public ActionResult DeleteConfirmed(int id)
+        {
+
+            ecommerce.Models.Product pro = db1.Products.Find(id);
+            pro.IsDeleted = "Yes";
+            db1.SaveChanges();
+            return RedirectToAction("Index");
+        }
+
+        public ActionResult Edit(int id)
+        {
+            Product pro = db1.Products.Find(id);
+            if (pro == null)
+            {
+                return HttpNotFound();
+            }
+            return View(pro);
+        }
+
+        [HttpPost]
+        public ActionResult Edit(Product pro)
+        {
+            pro.IsDeleted = "No";
+            db1.Entry(pro).State = EntityState.Modified;
+            db1.SaveChanges();
+            return RedirectToAction("Index");
+        }
+        public ActionResult Contact()
+        {
+            return View();
+        }
+
+        public ActionResult Delstock()
+        {
+            return View();
+        }
+
+        public ActionResult Logout()
+        {
+            Session["Email"] = null;
+            Session["Password"] = null;
+            return RedirectToAction("../Home");
+        }
+    
+
+
+        public ActionResult IndexForElectro(HttpPostedFileBase file)
+        {
+            Database1Entities6 db3 = new Database1Entities6();
+            string fileName = Request["Name"].ToString();
+            string price = Request["Price"].ToString();
+            string color = Request["Color"].ToString();
+            string quality = Request["Quality"].ToString();
+            var row = db3.Electroes.Where(u => u.Name == fileName).FirstOrDefault();
+
+            if (row == null)
+            {
+                if (file != null && file.ContentLength > 0)
+                {
+                    try
+                    {
+                        string path = System.IO.Path.Combine(Server.MapPath("~/Content/files/"), System.IO.Path.GetFileName(file.FileName));
+                        file.SaveAs(path);
+                        ViewBag.Message = "File uploaded successfully";
+                        Electro electro = new Electro();
+                        electro.Name = fileName;
+                        electro.Price = price;
+                         electro.Color = color;
+                        electro.Quality = quality;
+                        electro.Image = System.IO.Path.GetFileName(file.FileName);
+                        electro.IsDeleted = "No";
+
+                        if (ModelState.IsValid)
+                        {
+                            db3.Electroes.Add(electro);
+                            db3.SaveChanges();
+
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ViewBag.Message = "ERROR:" + ex.Message.ToString();
+                    }
+                }
+                else
+                {
+                    ViewBag.Message = "You have not specified a file.";
+                }
+            }
+            else
+            {
+                row.IsDeleted = "No";
+
+                db3.Entry(row).State = EntityState.Modified;
+                db3.SaveChanges();
+            }
+            return RedirectToAction("Index");
+        }
+
+        public ActionResult DisplayForElectro()
+        {
+            return View();
+        }
+        public ActionResult EditForElectro(int id)
+        {
+            Electro electro = db2.Electroes.Find(id);
+            if (electro == null)
+            {
+                return HttpNotFound();
+            }
+            return View(electro);
+        }
+
+        [HttpPost]
+        public ActionResult EditForElectro(Electro pro)
+        {
+            pro.IsDeleted = "No";
+            db2.Entry(pro).State = EntityState.Modified;
+            db2.SaveChanges();
+            return RedirectToAction("Index");
+        }
+
+        public ActionResult DeleteForElectro(int id = 0)
+        {
+            Electro pro = db2.Electroes.Find(id);
+            if (pro == null)
+            {
+                return HttpNotFound();
+            }
+            return View(pro);
+        }
+
+        [HttpPost, ActionName("DeleteForElectro")]
+        public ActionResult DeleteConfirmedForElectro(int id)
+        {
+            ecommerce.Models.Electro pro = db2.Electroes.Find(id);
+            pro.IsDeleted = "Yes";
+            db2.SaveChanges();
+            return RedirectToAction("Index");
+        }
+    }
+}
