@@ -1,4 +1,5 @@
 using Ecommerce.Data;
+using PelvofenUtil;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

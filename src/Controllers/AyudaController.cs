@@ -1,7 +1,7 @@
 using Ecommerce.Classes;
 using Ecommerce.Data;
 using Ecommerce.Models;
-using RaccoUtil;
+using PelvofenUtil;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity.Core.Objects;

@@ -1,6 +1,6 @@
 using Ecommerce.Classes;
 using Ecommerce.Data;
-using RaccoUtil;
+using PelvofenUtil;
 using System;
 using System.Globalization;
 using System.IO;

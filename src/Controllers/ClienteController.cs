@@ -6,10 +6,10 @@ using System.Web.Mvc;
 using Ecommerce.Data;
 using System.Data.Entity.Validation;
 using System.Drawing.Imaging;
-using RaccoUtil;
+using PelvofenUtil;
 using Ecommerce.Classes;
 using Ecommerce.Models;
-using Resources;
+using Ecommerce.Resources;
 using System.Configuration;
 using System.Linq.Expressions;
 
@@ -241,7 +241,7 @@ namespace Ecommerce.Controllers
                     {
                         throw new Exception(Language.msgInformeNomeUsuario);
                     }
-                    else if (new Classes.RaccoRouteConstraint().VerificaIdentificadorSistema(dsUsuario))
+                    else if (new Classes.PelvofenRouteConstraint().VerificaIdentificadorSistema(dsUsuario))
                     {
                         throw new Exception(Language.msgUsuarioTendaSendoUsada);
                     }

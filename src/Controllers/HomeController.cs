@@ -1,12 +1,12 @@
 using System.Web.Mvc;
 
-namespace Ecommerce.Controllers
+namespace ecommerce.Controllers
 {
-    public class HomeController : Controller
+    /// <summary>
+    /// One class with src/ecommerce/Controllers/HomeController.cs, which holds Index and the shop's
+    /// pages.
+    /// </summary>
+    public partial class HomeController : Controller
     {
-        public ActionResult Index()
-        {
-            return View();
-        }
     }
 }

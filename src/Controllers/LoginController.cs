@@ -10,11 +10,52 @@ using System.Web.Mvc;
 using System.Net;
 using System.Web.Routing;
 using System.Text.RegularExpressions;
+using System.Collections.Generic;
+using System.Web.Security;
+using Ecommerce.Data.Entities;
 
 namespace Ecommerce.Controllers
 {
     public class LoginController : BaseController
     {
+        /// <summary>
+        /// Sign-in of store B (Forms authentication's login URL); /Login itself stays store A's page.
+        /// </summary>
+        [HttpGet]
+        public ActionResult Index()
+        {
+            return View();
+        }
+
+        [HttpPost]
+        public ActionResult Index(string EmailAddress, string Password, string ReturnUrl)
+        {
+            using (var milera = new MileraCommerceDbContext())
+            {
+                string email = (EmailAddress ?? string.Empty).Trim().ToLower();
+                var user = milera.Users.Where(u => u.EmailAddress.ToLower() == email && u.Password == Password).FirstOrDefault();
+                if (user == null)
+                {
+                    ViewBag.Message = "The e-mail or password is incorrect.";
+                    return View();
+                }
+                Session["loggedIn"] = user.CustomerId;
+                Session["userId"] = user.UserId;
+                FormsAuthentication.SetAuthCookie(user.EmailAddress, false);
+
+                var cart = new CartController();
+                cart.ControllerContext = new ControllerContext(ControllerContext.RequestContext, cart);
+                var sessionCart = cart.CombineSessionWithDatabase(user.CustomerId, (List<CartProduct>)Session["cart"] ?? new List<CartProduct>());
+                Session["cart"] = sessionCart;
+                cart.UpdateSessionCartQuantity(sessionCart);
+            }
+            if (!string.IsNullOrEmpty(ReturnUrl) && Url.IsLocalUrl(ReturnUrl))
+            {
+                return Redirect(ReturnUrl);
+            }
+            return RedirectToAction("Index", "Account");
+        }
+
         public ActionResult EsqueciMinhaSenha(string id)
         {
             Classes.Sessao.Fechar();

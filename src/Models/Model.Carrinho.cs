@@ -4,11 +4,10 @@ using System.Linq;
 using System.Web;
 using Ecommerce.Data;
 using Ecommerce.Classes;
-using RaccoUtil;
+using PelvofenUtil;
 using System.Data.Entity.Validation;
 using System.Security.Cryptography;
-using Resources;
-using Ecommerce.Models.Apis;
+using Ecommerce.Resources;
 using System.Data.Entity;
 namespace Ecommerce.Models
 {

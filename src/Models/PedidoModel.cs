@@ -3,7 +3,7 @@ using Ecommerce.Classes.Helper;
 using Ecommerce.Data;
 using Ecommerce.Models;
 using PelvofenUtil;
-using Resources;
+using Ecommerce.Resources;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

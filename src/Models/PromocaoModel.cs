@@ -5,8 +5,9 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
 
+using Ecommerce.Classes;
 using Ecommerce.Data;
-using RaccoUtil;
+using PelvofenUtil;
 
 namespace Ecommerce.Models
 {
@@ -126,13 +127,112 @@ namespace Ecommerce.Models
             return listaProdutosAtendidosConsolidada;
         }
 
+        /// <summary>
+        /// Promoções ativas hoje para o tipo de cliente e o caderno do carrinho cuja fórmula os
+        /// produtos, o valor e os pontos do carrinho atendem, com seus itens (produtos em oferta e
+        /// brindes) e o token que addCarrinhoPromocao lê. Linhas de promoção e brindes já no
+        /// carrinho não contam para a fórmula.
+        /// </summary>
+        public List<ItemPromocaoRelacionada> GerenciaPromocoes(DBContext db, tb_Carrinho carrinho)
+        {
+            var retorno = new List<ItemPromocaoRelacionada>();
+            DateTime hoje = Settings.DateTimeNow;
+            var itens = new CarrinhoModel().getItensCarrinho(db, carrinho).Where(i => !i.isPromocao && !i.isBrinde).ToList();
+            var codigos = itens.Select(i => i.cdProduto).Distinct().ToList();
+            var linhas = db.tb_Produto.Where(p => codigos.Contains(p.cdProduto)).Select(p => new { p.cdProduto, p.cdLinhaProduto }).ToList();
+            List<Produtos> listaProdutos = itens.GroupBy(i => i.cdProduto).Select(g => new Produtos
+            {
+                cdProduto = g.Key,
+                qtProduto = g.Sum(i => i.qtProdutoAtendidos ?? 0),
+                cdLinhaProduto = linhas.Where(l => l.cdProduto == g.Key).Select(l => l.cdLinhaProduto ?? 0).FirstOrDefault(),
+                vlProduto = g.Sum(i => (i.vlProduto ?? 0) * (i.qtProdutoAtendidos ?? 0)),
+                qtPontos = g.Sum(i => (i.qtPontosProduto ?? 0) * (i.qtProdutoAtendidos ?? 0))
+            }).ToList();
+            decimal vlTotalCarrinho = listaProdutos.Sum(p => p.vlProduto);
+            decimal qtTotalPontos = listaProdutos.Sum(p => p.qtPontos);
+
+            var promocoes = (from p in db.tb_Promocao
+                             where p.idStatus && p.dtInicio <= hoje && p.dtTermino >= hoje
+                             && db.tb_PromocaoTipoCliente.Any(t => t.cdPromocao == p.cdPromocao && t.cdTipoCliente == carrinho.cdTipoCliente)
+                             && db.tb_CadernoItem.Any(ci => ci.cdPromocao == p.cdPromocao && ci.cdCaderno == carrinho.cdCaderno)
+                             select new
+                             {
+                                 p.cdPromocao,
+                                 p.nmPromocao,
+                                 formula = p.dsFormula ?? db.tb_PromocaoModelo.Where(m => m.cdPromocaoModelo == p.cdPromocaoModelo).Select(m => m.dsFormula).FirstOrDefault()
+                             }).ToList();
+
+            foreach (var promocao in promocoes)
+            {
+                PromocaoRegra regra = ValidarPromocao(promocao.formula, listaProdutos, vlTotalCarrinho, qtTotalPontos);
+                if (regra == null)
+                {
+                    continue;
+                }
+                // Quantas vezes o carrinho atende a promoção: cada produto exigido limita pelo
+                // múltiplo que o carrinho tem; regras só de valor ou pontos atendem uma vez.
+                var exigidos = regra.listaItens.Where(i => i.idTipo == (int)TipoRegraAtendida.PRODUTO && i.qtProduto > 0).ToList();
+                int qtAtendida = exigidos.Count == 0 ? 1 : exigidos.Min(i => listaProdutos.Where(p => p.cdProduto == i.cdProduto).Sum(p => p.qtProduto) / i.qtProduto);
+                if (qtAtendida <= 0)
+                {
+                    continue;
+                }
+
+                var itensPromocao = (from i in db.tb_PromocaoItem
+                                     join pr in db.tb_Produto on i.cdProduto equals pr.cdProduto
+                                     where i.cdPromocao == promocao.cdPromocao
+                                     select new
+                                     {
+                                         i.cdProduto,
+                                         pr.nmProduto,
+                                         pr.dsImagem,
+                                         i.nrQuantidade,
+                                         i.idBrinde,
+                                         i.vlPrecoInicial,
+                                         i.vlPrecoDistribuidor,
+                                         precoDe = db.tb_CadernoItem.Where(ci => ci.cdCaderno == carrinho.cdCaderno && ci.cdProduto == i.cdProduto)
+                                             .Select(ci => carrinho.cdTipoCliente == 2 ? ci.vlPrecoDistribuidor : ci.vlPrecoInicial).FirstOrDefault()
+                                     }).ToList();
+
+                foreach (var item in itensPromocao)
+                {
+                    bool isBrinde = item.idBrinde ?? false;
+                    decimal precoPor = isBrinde ? 0 : (carrinho.cdTipoCliente == 2 ? item.vlPrecoDistribuidor : item.vlPrecoInicial) ?? 0;
+                    int qtProduto = item.nrQuantidade ?? 1;
+                    var token = new TokenAdicionarPromocao
+                    {
+                        cdCarrinho = carrinho.cdCarrinho,
+                        cdPromocao = promocao.cdPromocao,
+                        qtAtendida = qtAtendida,
+                        cdProduto = item.cdProduto,
+                        qtProduto = qtProduto,
+                        vlProduto = precoPor
+                    };
+                    retorno.Add(new ItemPromocaoRelacionada
+                    {
+                        dsImagem = item.dsImagem,
+                        nmPromocao = promocao.nmPromocao,
+                        nmProduto = item.nmProduto,
+                        cdProduto = item.cdProduto,
+                        qtProduto = qtProduto,
+                        isBrinde = isBrinde,
+                        precoDe = item.precoDe ?? precoPor,
+                        precoPor = precoPor,
+                        qtAtendida = qtAtendida,
+                        tokenPromocao = new Crypto().Encrypt(NinjaSerializer.Serialize(token))
+                    });
+                }
+            }
+            return retorno;
+        }
+
         public PromocaoRegra ValidarPromocao(string formula, List<Produtos> listaProdutos, decimal vlTotalCarrinho, decimal qtTotalPontos)
         {
             try
             {
                 List<PromocaoRegra> listaPromocaoVerificada = new List<PromocaoRegra>();
 
-                List<regrasPromocao> listaRegras = RaccoUtil.Util.getRegrasPromocao(formula);
+                List<regrasPromocao> listaRegras = PelvofenUtil.Util.getRegrasPromocao(formula);
                 for (int i = 0; i < listaRegras.Count; i++)
                 {
                     regrasPromocao regra = listaRegras[i];

@@ -11,8 +11,11 @@ namespace ecommerce
         {
             AreaRegistration.RegisterAllAreas();
             WebApiConfig.Register(GlobalConfiguration.Configuration);
-            FilterConfig.RegisterGlobalFilters(GlobalFilters.Filters);
-            RouteConfig.RegisterRoutes(RouteTable.Routes);
+            GlobalConfiguration.Configuration.EnsureInitialized();
+            Ecommerce.FilterConfig.RegisterGlobalFilters(GlobalFilters.Filters);
+            // ProductController's attribute routes (Product/Clearance, product/{name}) come first.
+            RouteTable.Routes.MapMvcAttributeRoutes();
+            Ecommerce.RouteConfig.RegisterRoutes(RouteTable.Routes);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.Entity;
 using System.Linq;
 using System.Net;
 using System.Net.Mail;
@@ -8,7 +9,7 @@ using System.Web.Mvc;
 
 namespace ecommerce.Controllers
 {
-    public class HomeController : Controller
+    public partial class HomeController : Controller
     {
         ecommerce.Models.Database1Entities3 db = new ecommerce.Models.Database1Entities3();
         ecommerce.Models.Database1Entities5 db1 = new Models.Database1Entities5();

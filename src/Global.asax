@@ -1,0 +1,1 @@
+<%@ Application Codebehind="ecommerce/Global.asax.cs" Inherits="ecommerce.MvcApplication" Language="C#" %>

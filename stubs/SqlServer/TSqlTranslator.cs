@@ -1,0 +1,58 @@
+// STAND-IN for SQL Server: turns the few T-SQL forms that the given SQL and the store-A model
+// send into SQLite SQL, at command level, so the given SQL stays as it is. The functions' logic
+// lives in the SQLite schema (Database/StoreA.sql) as views; here a call only becomes a filter
+// on its view.
+using System.Data.Common;
+using System.Data.Entity.Infrastructure.Interception;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+namespace Ecommerce.Stubs.SqlServer
+{
+    public class TSqlTranslator : IDbCommandInterceptor
+    {
+        private static readonly Regex Lahora = new Regex(@"select\s+hora\s*=\s*dbo\.Lahora\(\)", RegexOptions.IgnoreCase);
+        private static readonly Regex Inferiores = new Regex(@"\[fnBuscaCategoriasInferioresVitrine\]\((@\w+)\)");
+        private static readonly Regex Superiores = new Regex(@"\[fnBuscaCategoriasSuperioresVitrine\]\((@\w+)\)");
+        private static readonly Regex Procedimento = new Regex(@"^\s*(?:exec(?:ute)?\s+)?\[?spBuscaCategoriasProduto\]?\b", RegexOptions.IgnoreCase);
+
+        public static string Traduzir(DbCommand command)
+        {
+            string sql = command.CommandText;
+            sql = Lahora.Replace(sql, "select hora from vwLahora");
+            sql = Inferiores.Replace(sql, "(select cdCategoriaMae, cdCategoria, nmCategoria, idStatus, Ordem from vwCategoriasInferioresVitrine where cdCategoriaRaiz = $1)");
+            sql = Superiores.Replace(sql, "(select cdCategoriaMae, cdCategoria, nmCategoria, idStatus, Ordem from vwCategoriasSuperioresVitrine where cdCategoriaBase = $1)");
+            if (command.CommandType == System.Data.CommandType.StoredProcedure || Procedimento.IsMatch(sql))
+            {
+                if (sql.Contains("spBuscaCategoriasProduto"))
+                {
+                    command.CommandType = System.Data.CommandType.Text;
+                    string p(string nome) => command.Parameters.Cast<DbParameter>().Any(x => x.ParameterName.TrimStart('@') == nome) ? "@" + nome : "null";
+                    sql = "select cdCategoria, nrNivel, replace(dsCaminho, char(31), ifnull(" + p("separador") + ", '/')) as dsCaminho, nmCategoria, idStatus, cdCategoriaMae, NomeCategoriaSuperior, nrOrdem, dsCaminhoOrdem"
+                        + " from vwCategoriasProduto where (" + p("nivel") + " is null or nrNivel <= " + p("nivel") + ") and (" + p("status") + " is null or idStatus = " + p("status") + ")"
+                        + " order by dsCaminhoOrdem";
+                    foreach (DbParameter parametro in command.Parameters)
+                    {
+                        if (!parametro.ParameterName.StartsWith("@"))
+                        {
+                            parametro.ParameterName = "@" + parametro.ParameterName;
+                        }
+                    }
+                }
+            }
+            return sql;
+        }
+
+        private static void Preparar(DbCommand command)
+        {
+            command.CommandText = Traduzir(command);
+        }
+
+        public void NonQueryExecuting(DbCommand command, DbCommandInterceptionContext<int> interceptionContext) => Preparar(command);
+        public void NonQueryExecuted(DbCommand command, DbCommandInterceptionContext<int> interceptionContext) { }
+        public void ReaderExecuting(DbCommand command, DbCommandInterceptionContext<DbDataReader> interceptionContext) => Preparar(command);
+        public void ReaderExecuted(DbCommand command, DbCommandInterceptionContext<DbDataReader> interceptionContext) { }
+        public void ScalarExecuting(DbCommand command, DbCommandInterceptionContext<object> interceptionContext) => Preparar(command);
+        public void ScalarExecuted(DbCommand command, DbCommandInterceptionContext<object> interceptionContext) { }
+    }
+}
