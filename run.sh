@@ -32,7 +32,7 @@ fi
 if [ -n "${RESET_DATA:-}" ]; then rm -f "$site"/App_Data/*.sqlite; fi
 for db in StoreA StoreB ShopC; do
   if [ ! -f "$site/App_Data/$db.sqlite" ] && [ -f "$root/database/$db.sql" ]; then
-    sqlite3 "$site/App_Data/$db.sqlite" < "$root/database/$db.sql"
+    cat $(ls "$root/database/$db.schema.sql" 2>/dev/null) "$root/database/$db.sql" | sqlite3 "$site/App_Data/$db.sqlite"
   fi
 done
 

@@ -46,6 +46,16 @@ namespace Ecommerce.Stubs.SqlServer
         private static void Preparar(DbCommand command)
         {
             command.CommandText = Traduzir(command);
+            // The provider sends a uniqueidentifier compared in a query as fixed-length text,
+            // while it stores Guids as blobs: send it as a Guid so the two compare equal.
+            foreach (DbParameter parametro in command.Parameters)
+            {
+                if (parametro.DbType == System.Data.DbType.AnsiStringFixedLength && parametro.Value != null && System.Guid.TryParseExact(parametro.Value.ToString(), "D", out var guid))
+                {
+                    parametro.DbType = System.Data.DbType.Guid;
+                    parametro.Value = guid;
+                }
+            }
         }
 
         public void NonQueryExecuting(DbCommand command, DbCommandInterceptionContext<int> interceptionContext) => Preparar(command);
