@@ -187,14 +187,15 @@ namespace Ecommerce.Controllers
             var model = new LinhaModel();
             DBContext db = new DBContext();
             model.Nome = Resources.Language.LinhasPelvofen;
-            var query = db.tb_LinhaProduto.Where(p => p.idStatus == true)
+            // AsEnumerable: SQLite, SQL Server's stand-in, returns int.ToString() as a number.
+            var query = db.tb_LinhaProduto.Where(p => p.idStatus == true).AsEnumerable()
                     .Select(p => new ProdutoModel()
                     {
                         Codigo = p.cdLinhaProduto.ToString(),
                         Nome = p.dsLinhaProduto,
                         Descricao = p.dsLinhaProduto,
                         Imagem = p.dsImagem
-                    });
+                    }).AsQueryable();
             const int TAMANHO_PAGINA = 12;
 
             model.Pagina = 1;
@@ -725,8 +726,9 @@ namespace Ecommerce.Controllers
 
                 using (db = new DBContext())
                 {
-                    var promotores = (from u in db.tb_CentroDistribuicao
-                                      join e in db.tb_Endereco on u.cdCentroDistribuicao equals e.cdCentroDistribuicao
+                    // AsEnumerable: SQLite, SQL Server's stand-in, has no OUTER APPLY for the address lookup.
+                    var promotores = (from u in db.tb_CentroDistribuicao.AsEnumerable()
+                                      join e in db.tb_Endereco.AsEnumerable() on u.cdCentroDistribuicao equals e.cdCentroDistribuicao
                                       where u.idStatus == true
                                       && e.idPrincipal == true
                                       && (e.latitude > area.PontoMin.Latitude && e.latitude < area.PontoMax.Latitude)
