@@ -58,7 +58,8 @@ namespace Ecommerce.Controllers
 
             if(cdCliente != 0)
             {
-                var model = db.tb_Cliente.Where(u => u.cdCliente == cdCliente).Select(u => new CadastroClienteModel
+                // AsEnumerable: SQLite, SQL Server's stand-in, has no OUTER APPLY for the lookups below.
+                var model = db.tb_Cliente.Where(u => u.cdCliente == cdCliente).AsEnumerable().Select(u => new CadastroClienteModel
                 {
                     isCadastro = false,
                     cdCliente = u.cdCliente,

@@ -14,6 +14,8 @@ namespace Ecommerce.Stubs.SqlServer
     {
         public SQLiteConfiguration()
         {
+            // SQLite has no ReadUncommitted; map such levels to the nearest one it has.
+            System.Environment.SetEnvironmentVariable("DefaultFlags_SQLiteConnection", "Default, MapIsolationLevels");
             SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
             SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
             var services = (DbProviderServices)SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices));
