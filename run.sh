@@ -17,7 +17,10 @@ mkdir -p "$state/tmp" "$site/App_Data" "$site/Content/files"
 stop() {
   for name in nginx fastcgi; do
     if [ -f "$state/$name.pid" ]; then
-      kill "$(cat "$state/$name.pid")" 2>/dev/null || true
+      pid="$(cat "$state/$name.pid")"
+      kill "$pid" 2>/dev/null || true
+      for _ in $(seq 50); do kill -0 "$pid" 2>/dev/null || break; sleep 0.2; done
+      kill -9 "$pid" 2>/dev/null || true
       rm -f "$state/$name.pid"
     fi
   done

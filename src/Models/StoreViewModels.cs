@@ -73,9 +73,7 @@ namespace Ecommerce.Models
         public string BillingCreditCard { get; set; }
         [RequiredForBilling, RegularExpression("^[0-9]{3,4}$", ErrorMessage = "The CVC has 3 or 4 digits.")]
         public string BillingCVC { get; set; }
-        [Range(1, 12)]
         public int BillingExpMonth { get; set; }
-        [Range(2000, 2099)]
         public int BillingExpYear { get; set; }
     }
 

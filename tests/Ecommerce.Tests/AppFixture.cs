@@ -54,6 +54,26 @@ namespace Ecommerce.Tests
 
         public Browser NewBrowser() => new Browser(BaseUrl);
 
+        /// <summary>Runs a query with sqlite3 on one of the site's databases (StoreA, StoreB, ShopC).</summary>
+        public static string Sql(string banco, string consulta)
+        {
+            var psi = new ProcessStartInfo("sqlite3", "\"" + Path.Combine(Root, "src", "App_Data", banco + ".sqlite") + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            using (var p = Process.Start(psi))
+            {
+                p.StandardInput.WriteLine(".timeout 5000");
+                p.StandardInput.WriteLine(consulta);
+                p.StandardInput.Close();
+                string saida = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return saida.Trim();
+            }
+        }
+
         private static void RunScript(string command, Dictionary<string, string> env)
         {
             var psi = new ProcessStartInfo("bash", Path.Combine(Root, "run.sh") + " " + command)
@@ -106,6 +126,7 @@ namespace Ecommerce.Tests
                 BaseAddress = new Uri(baseUrl),
                 Timeout = TimeSpan.FromSeconds(60)
             };
+            client.DefaultRequestHeaders.Referrer = new Uri(baseUrl + "/Product");
         }
 
         public HttpResponseMessage Get(string url) => client.GetAsync(url).Result;
