@@ -53,6 +53,8 @@ http {
   uwsgi_temp_path $state/tmp/uwsgi;
   scgi_temp_path $state/tmp/scgi;
   client_max_body_size 20m;
+  fastcgi_buffer_size 64k;
+  fastcgi_buffers 8 64k;
   server {
     listen 127.0.0.1:$PORT;
     root $site;
@@ -66,7 +68,7 @@ http {
 }
 CONF
 
-LD_LIBRARY_PATH="$site/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}" fastcgi-mono-server4 /socket=tcp:127.0.0.1:$FCGI_PORT /applications=/:"$site" /logfile="$state/fastcgi.log" /loglevels=Standard > "$state/fastcgi.out" 2>&1 &
+(cd "$site" && LD_LIBRARY_PATH="$site/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}" exec fastcgi-mono-server4 /socket=tcp:127.0.0.1:$FCGI_PORT /applications=/:"$site" /logfile="$state/fastcgi.log" /loglevels=Standard) > "$state/fastcgi.out" 2>&1 &
 echo $! > "$state/fastcgi.pid"
 nginx -c "$state/nginx.conf" -p "$state" > "$state/nginx.out" 2>&1 &
 echo $! > "$state/nginx.pid"

@@ -107,6 +107,9 @@ for e, ps in entities.items():
 for fn, (res, comp, params) in FUNCTIONS.items():
     attrs = 'Aggregate="false" BuiltIn="false" NiladicFunction="false" IsComposable="%s" ParameterTypeSemantics="AllowImplicitConversion" Schema="dbo"' % ('true' if comp else 'false')
     s.append('  <Function Name="%s" %s>' % (fn, attrs))
+    if not comp:
+        # The provider runs no stored procedure; the T-SQL call goes to the stand-in's translator.
+        s.append('    <CommandText>exec %s %s</CommandText>' % (fn, ', '.join('@' + pn for pn, _ in params)))
     for pn, pt in params:
         s.append('    <Parameter Name="%s" Type="%s" Mode="In" />' % (pn, CSHARP[pt][1]))
     if comp:

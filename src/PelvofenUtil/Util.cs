@@ -77,10 +77,12 @@ namespace PelvofenUtil
         }
 
         /// <summary>
-        /// Grava a imagem em JPEG com a qualidade dada (0-100).
+        /// Grava a imagem em JPEG com a qualidade dada (0-100); aceita caminhos com '\\'.
         /// </summary>
         public static void Save(Image imagem, string caminho, int qualidade)
         {
+            caminho = caminho.Replace('\\', Path.DirectorySeparatorChar);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(caminho)));
             var codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
             using (var parametros = new EncoderParameters(1))
             {

@@ -152,7 +152,7 @@ namespace Ecommerce.Tests
                 r = Get(Location(r));
             }
             Assert.Equal(HttpStatusCode.OK, r.StatusCode);
-            return r.Content.ReadAsStringAsync().Result;
+            return WebUtility.HtmlDecode(r.Content.ReadAsStringAsync().Result);
         }
 
         public string Follow(HttpResponseMessage r)
@@ -161,7 +161,7 @@ namespace Ecommerce.Tests
             {
                 r = Get(Location(r));
             }
-            return r.Content.ReadAsStringAsync().Result;
+            return WebUtility.HtmlDecode(r.Content.ReadAsStringAsync().Result);
         }
 
         public static string Location(HttpResponseMessage r)
@@ -170,7 +170,7 @@ namespace Ecommerce.Tests
             return uri.IsAbsoluteUri ? uri.PathAndQuery : uri.OriginalString;
         }
 
-        public static string Text(HttpResponseMessage r) => r.Content.ReadAsStringAsync().Result;
+        public static string Text(HttpResponseMessage r) => WebUtility.HtmlDecode(r.Content.ReadAsStringAsync().Result);
 
         public static string Json(HttpResponseMessage r) => Regex.Unescape(Text(r));
     }

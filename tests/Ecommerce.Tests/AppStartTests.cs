@@ -14,9 +14,12 @@ namespace Ecommerce.Tests
         }
 
         [Fact]
-        public void StartedApplicationServesTheProductList()
+        public void StartedApplicationServesTheHomePageAndTheProductList()
         {
             var browser = app.NewBrowser();
+            var home = browser.Get("/");
+            Assert.Equal(HttpStatusCode.OK, home.StatusCode);
+            Assert.Contains("Shampoo Nutritivo", Browser.Text(home));
             var produtos = browser.Get("/Product");
             Assert.Equal(HttpStatusCode.OK, produtos.StatusCode);
             Assert.Contains("Trail Backpack", Browser.Text(produtos));
