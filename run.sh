@@ -15,7 +15,7 @@ FCGI_PORT="${FCGI_PORT:-$((PORT + 1000))}"
 mkdir -p "$state/tmp" "$site/App_Data" "$site/Content/files"
 
 stop() {
-  for name in nginx fastcgi; do
+  for name in nginx fastcgi smtp graph; do
     if [ -f "$state/$name.pid" ]; then
       pid="$(cat "$state/$name.pid")"
       kill "$pid" 2>/dev/null || true
@@ -70,6 +70,12 @@ CONF
 
 (cd "$site" && LD_LIBRARY_PATH="$site/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}" exec fastcgi-mono-server4 /socket=tcp:127.0.0.1:$FCGI_PORT /applications=/:"$site" /logfile="$state/fastcgi.log" /loglevels=Standard) > "$state/fastcgi.out" 2>&1 &
 echo $! > "$state/fastcgi.pid"
+# Stand-ins (stubs/): the shop's mail server and the Facebook Graph endpoint, on the ports that
+# src/Web.config names. Mail lands in run/mail/.
+python3 "$root/stubs/Smtp/receptor.py" 127.0.0.1 "${SMTP_PORT:-2525}" "$root/run/mail" > "$state/smtp.out" 2>&1 &
+echo $! > "$state/smtp.pid"
+python3 "$root/stubs/FacebookGraph/graph.py" 127.0.0.1 "${GRAPH_PORT:-2580}" > "$state/graph.out" 2>&1 &
+echo $! > "$state/graph.pid"
 nginx -c "$state/nginx.conf" -p "$state" > "$state/nginx.out" 2>&1 &
 echo $! > "$state/nginx.pid"
 echo "Serving http://127.0.0.1:$PORT/"

@@ -328,7 +328,7 @@ namespace Ecommerce.Controllers
             Retorno<Sessao> ret = new Retorno<Sessao>();
             try
             {
-                HttpWebRequest request = (HttpWebRequest)System.Net.WebRequest.Create(new Uri("https://graph.facebook.com/me?fields=first_name,last_name,gender,locale,link,email,birthday&access_token=" + accessToken));
+                HttpWebRequest request = (HttpWebRequest)System.Net.WebRequest.Create(new Uri(System.Configuration.ConfigurationManager.AppSettings["FacebookGraphUrl"] + "/me?fields=first_name,last_name,gender,locale,link,email,birthday&access_token=" + accessToken));
                 try
                 {
                     using (Stream stream = request.GetResponse().GetResponseStream())

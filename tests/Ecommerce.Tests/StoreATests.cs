@@ -133,6 +133,26 @@ namespace Ecommerce.Tests
         }
 
         [Fact]
+        public void FacebookAndBackOfficeSignIn()
+        {
+            var b = app.NewBrowser();
+            Assert.Contains("(400) Bad Request", Browser.Json(b.Get("/Login/autenticarFB?accessToken=desconocido")));
+            Assert.Contains("\"Error\":false", Browser.Text(b.Get("/Login/autenticarFB?accessToken=token-carlos")));
+            Assert.Contains("Hola, Carlos", b.Page("/"));
+
+            string senha = AppFixture.Sql("StoreA", "select dsSenha from tb_Usuario where dsLogin = 'distribuidor@pelvofen.example'");
+            string token = new PelvofenUtil.Crypto().Encrypt(Newtonsoft.Json.JsonConvert.SerializeObject(new
+            {
+                userID = "a1b2c3d4-0001-4000-8000-000000000001", userIDAdmin = Guid.Empty, dsSenha = senha,
+                dtExpiracao = DateTime.Now, isPedido = false, isMigracaoProposta = false
+            }));
+            var srm = app.NewBrowser();
+            Assert.Equal("/", Browser.Location(srm.Get("/Login/autenticarSRM?token=" + token)));
+            Assert.Contains("Hola, María", srm.Page("/"));
+            Assert.Equal("/Login/Sair", Browser.Location(app.NewBrowser().Get("/Login/autenticarSRM?token=invalido")));
+        }
+
+        [Fact]
         public void RegistrationActivationAndFirstSignIn()
         {
             var b = app.NewBrowser();

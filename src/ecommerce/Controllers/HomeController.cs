@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Data.Entity;
 using System.Linq;
@@ -96,12 +97,12 @@ namespace ecommerce.Controllers
 
                 mm.IsBodyHtml = false;
                 SmtpClient smtp = new SmtpClient();
-                smtp.Host = "smtp.gmail.com";
-                smtp.EnableSsl = true;
+                smtp.Host = ConfigurationManager.AppSettings["ShopSmtpHost"];
+                smtp.EnableSsl = bool.Parse(ConfigurationManager.AppSettings["ShopSmtpSsl"]);
                 NetworkCredential NetworkCred = new NetworkCredential("shop.owner@mail.example", "<smtp-password>");
-                smtp.UseDefaultCredentials = true;
+                smtp.UseDefaultCredentials = false;
                 smtp.Credentials = NetworkCred;
-                smtp.Port = 587;
+                smtp.Port = int.Parse(ConfigurationManager.AppSettings["ShopSmtpPort"]);
                 smtp.Send(mm);
                 ViewBag.Message = "Email Sent";
                 return RedirectToAction("Index");
@@ -148,6 +149,7 @@ namespace ecommerce.Controllers
 
         }
         [HttpPost]
+        [ValidateInput(false)] // the admin password holds '<' and '>'
         public ActionResult Login(Models.signup signup)
         {
             string email = Request["Email"].ToString();
@@ -287,12 +289,12 @@ namespace ecommerce.Controllers
 
                 mm.IsBodyHtml = false;
                 SmtpClient smtp = new SmtpClient();
-                smtp.Host = "smtp.gmail.com";
-                smtp.EnableSsl = true;
+                smtp.Host = ConfigurationManager.AppSettings["ShopSmtpHost"];
+                smtp.EnableSsl = bool.Parse(ConfigurationManager.AppSettings["ShopSmtpSsl"]);
                 NetworkCredential NetworkCred = new NetworkCredential("shop.owner@mail.example", "<smtp-password>");
-                smtp.UseDefaultCredentials = true;
+                smtp.UseDefaultCredentials = false;
                 smtp.Credentials = NetworkCred;
-                smtp.Port = 587;
+                smtp.Port = int.Parse(ConfigurationManager.AppSettings["ShopSmtpPort"]);
                 smtp.Send(mm);
                 var row = db.signups.Where(u => u.Email == to).FirstOrDefault();
                 if (row != null)
