@@ -47,7 +47,8 @@ SELECT cdCategoria, nrNivel, dsCaminho, nmCategoria, idStatus, cdCategoriaMae, N
 -- Seed data. Accounts (passwords stored as EncodePassword makes them with the machineKey of
 -- src/Web.config): distribuidor@pelvofen.example / Distribuidor1 (distributor with a proposal,
 -- referral name tiendamaria), cliente@pelvofen.example / Cliente123 (consumer), and
--- nuevo@pelvofen.example, registered and not yet activated.
+-- nuevo@pelvofen.example, registered and not yet activated; activacion@pelvofen.example /
+-- Activar123 is a distributor who has not chosen an activation proposal yet.
 INSERT INTO tb_Parametro (cdParametro, dsParametro, vlParametro) VALUES (3, 'Valor mínimo para frete grátis', '300000');
 INSERT INTO tb_Regiao (cdRegiao, nmRegiao, vlFrete) VALUES (1, 'Gran Asunción', 20000), (2, 'Interior', 35000);
 INSERT INTO tb_Departamento (cdDepartamento, cdRegiao, nmDepartamento) VALUES (1, 1, 'Central'), (2, 2, 'Alto Paraná');
@@ -108,11 +109,13 @@ INSERT INTO tb_PropostaItem (cdProposta, cdProduto, qtProduto, idBrinde, vlProdu
 INSERT INTO tb_Cliente (cdCliente, cdSexo, cdCentroDistribuicao, cdPatrocinador, cdTipoProposta, cdTipoCliente, nmPrimeiroNome, nmSobrenome, nmCliente, nrIdentidade, nrRUC, dtNascimento, nrFoneRes, nrFoneCom, nrFoneCel, dsEmail, idStatus, idMigrado, idEndCorr, idPendenteDocumento, dtAtualizado, dtCadastro, dtAtivacao) VALUES
  (1, 2, 1, 1, 1, 2, 'María', 'González', 'María González', '1234567', NULL, '1985-05-10 00:00:00', NULL, NULL, '0981000001', 'distribuidor@pelvofen.example', 1, 0, 0, 0, '2025-01-01 00:00:00', '2025-01-01 00:00:00', '2025-01-02 00:00:00'),
  (2, 1, 1, 1, NULL, 1, 'Carlos', 'Benítez', 'Carlos Benítez', '2345678', NULL, '1990-08-20 00:00:00', NULL, NULL, '0981000002', 'cliente@pelvofen.example', 1, 0, 0, 0, '2025-02-01 00:00:00', '2025-02-01 00:00:00', '2025-02-02 00:00:00'),
- (3, 1, 1, 1, NULL, 1, 'Lucía', 'Ramírez', 'Lucía Ramírez', '3456789', NULL, '1995-03-15 00:00:00', NULL, NULL, '0981000003', 'nuevo@pelvofen.example', 1, 0, 0, 0, '2026-01-01 00:00:00', '2026-01-01 00:00:00', NULL);
+ (3, 1, 1, 1, NULL, 1, 'Lucía', 'Ramírez', 'Lucía Ramírez', '3456789', NULL, '1995-03-15 00:00:00', NULL, NULL, '0981000003', 'nuevo@pelvofen.example', 1, 0, 0, 0, '2026-01-01 00:00:00', '2026-01-01 00:00:00', NULL),
+ (4, 1, 1, 1, NULL, 2, 'Jorge', 'Duarte', 'Jorge Duarte', '4567891', NULL, '1988-11-30 00:00:00', NULL, NULL, '0981000004', 'activacion@pelvofen.example', 1, 0, 0, 0, '2026-02-01 00:00:00', '2026-02-01 00:00:00', '2026-02-02 00:00:00');
 INSERT INTO tb_Usuario (UserID, cdCliente, cdFuncionario, cdCentroDistribuicao, dsLogin, dsSenha, dsUsuario, idStatus, cdGrupoAcesso, dtAtivacaoEmail) VALUES
  (X'D4C3B2A1010000408000000000000001', 1, NULL, NULL, 'distribuidor@pelvofen.example', 'UFyE11BhtQ6l4WwBLImcKqVjnmA=', 'tiendamaria', 1, NULL, '2025-01-02 00:00:00'),
  (X'D4C3B2A1020000408000000000000002', 2, NULL, NULL, 'cliente@pelvofen.example', 'iKKjC3/pjF5MH3mKiRkQbo8jCC4=', NULL, 1, NULL, '2025-02-02 00:00:00'),
- (X'D4C3B2A1030000408000000000000003', 3, NULL, NULL, 'nuevo@pelvofen.example', '', NULL, 0, NULL, NULL);
+ (X'D4C3B2A1030000408000000000000003', 3, NULL, NULL, 'nuevo@pelvofen.example', '', NULL, 0, NULL, NULL),
+ (X'D4C3B2A1040000408000000000000004', 4, NULL, NULL, 'activacion@pelvofen.example', 'm4rch1zH0UIDays8b5S+l4vwN8U=', 'tiendajorge', 1, NULL, '2026-02-02 00:00:00');
 INSERT INTO tb_CentroDistribuicao (cdCentroDistribuicao, cdCliente, nmCentroDistribuicao, nrFoneRes, nrFoneCom, nrFoneCel, dsEmail, idStatus) VALUES
  (1, 1, 'Centro de Distribución Asunción', NULL, 21600000, 981000001, 'centro.asuncion@pelvofen.example', 1),
  (2, 1, 'Centro de Distribución Ciudad del Este', NULL, 61500000, 983000001, 'centro.cde@pelvofen.example', 1);

@@ -257,6 +257,18 @@ namespace Ecommerce.Tests
         }
 
         [Fact]
+        public void DistributorChoosesAnActivationProposal()
+        {
+            var b = Entrar(app, "activacion@pelvofen.example", "Activar123");
+            Assert.Contains("No se ha seleccionado ningún tipo de activación.", Browser.Json(b.Get("/Carrinho/ValidarCarrinho")));
+            Assert.Contains("Activación Básica + Servicio de Activación", b.Page("/Carrinho"));
+            Assert.Contains("\"Error\":false", Browser.Text(b.Get("/Carrinho/setProposta?cdProposta=1")));
+            Assert.Contains("\"cdProduto\":\"SRV01\"", Browser.Text(b.Get("/Carrinho/getCarrinhoItens")));
+            Assert.Contains("requiere una compra mínima de", Browser.Json(b.Get("/Carrinho/ValidarCarrinho")));
+            b.Get("/Carrinho/Cancelar");
+        }
+
+        [Fact]
         public void ConfirmationDeliveryAndPayment()
         {
             Assert.Equal("/Login?url=Carrinho", Browser.Location(app.NewBrowser().Get("/Carrinho/Confirmar")));
