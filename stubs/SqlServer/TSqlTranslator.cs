@@ -14,7 +14,7 @@ namespace Ecommerce.Stubs.SqlServer
         private static readonly Regex Lahora = new Regex(@"select\s+hora\s*=\s*dbo\.Lahora\(\)", RegexOptions.IgnoreCase);
         private static readonly Regex Inferiores = new Regex(@"\[fnBuscaCategoriasInferioresVitrine\]\((@\w+)\)");
         private static readonly Regex Superiores = new Regex(@"\[fnBuscaCategoriasSuperioresVitrine\]\((@\w+)\)");
-        private static readonly Regex Procedimento = new Regex(@"^\s*(?:exec(?:ute)?\s+)?\[?spBuscaCategoriasProduto\]?\b", RegexOptions.IgnoreCase);
+        private static readonly Regex Procedimento = new Regex(@"^\s*exec(?:ute)?\s+(?:dbo\.)?\[?spBuscaCategoriasProduto\]?\b", RegexOptions.IgnoreCase);
 
         public static string Traduzir(DbCommand command)
         {
@@ -22,21 +22,19 @@ namespace Ecommerce.Stubs.SqlServer
             sql = Lahora.Replace(sql, "select hora from vwLahora");
             sql = Inferiores.Replace(sql, "(select cdCategoriaMae, cdCategoria, nmCategoria, idStatus, Ordem from vwCategoriasInferioresVitrine where cdCategoriaRaiz = $1)");
             sql = Superiores.Replace(sql, "(select cdCategoriaMae, cdCategoria, nmCategoria, idStatus, Ordem from vwCategoriasSuperioresVitrine where cdCategoriaBase = $1)");
-            if (command.CommandType == System.Data.CommandType.StoredProcedure || Procedimento.IsMatch(sql))
+            // The model's function import sends "exec spBuscaCategoriasProduto @separador, @nivel, @status".
+            if (Procedimento.IsMatch(sql))
             {
-                if (sql.Contains("spBuscaCategoriasProduto"))
+                command.CommandType = System.Data.CommandType.Text;
+                string p(string nome) => command.Parameters.Cast<DbParameter>().Any(x => x.ParameterName.TrimStart('@') == nome) ? "@" + nome : "null";
+                sql = "select cdCategoria, nrNivel, replace(dsCaminho, char(31), ifnull(" + p("separador") + ", '/')) as dsCaminho, nmCategoria, idStatus, cdCategoriaMae, NomeCategoriaSuperior, nrOrdem, dsCaminhoOrdem"
+                    + " from vwCategoriasProduto where (" + p("nivel") + " is null or nrNivel <= " + p("nivel") + ") and (" + p("status") + " is null or idStatus = " + p("status") + ")"
+                    + " order by dsCaminhoOrdem";
+                foreach (DbParameter parametro in command.Parameters)
                 {
-                    command.CommandType = System.Data.CommandType.Text;
-                    string p(string nome) => command.Parameters.Cast<DbParameter>().Any(x => x.ParameterName.TrimStart('@') == nome) ? "@" + nome : "null";
-                    sql = "select cdCategoria, nrNivel, replace(dsCaminho, char(31), ifnull(" + p("separador") + ", '/')) as dsCaminho, nmCategoria, idStatus, cdCategoriaMae, NomeCategoriaSuperior, nrOrdem, dsCaminhoOrdem"
-                        + " from vwCategoriasProduto where (" + p("nivel") + " is null or nrNivel <= " + p("nivel") + ") and (" + p("status") + " is null or idStatus = " + p("status") + ")"
-                        + " order by dsCaminhoOrdem";
-                    foreach (DbParameter parametro in command.Parameters)
+                    if (!parametro.ParameterName.StartsWith("@"))
                     {
-                        if (!parametro.ParameterName.StartsWith("@"))
-                        {
-                            parametro.ParameterName = "@" + parametro.ParameterName;
-                        }
+                        parametro.ParameterName = "@" + parametro.ParameterName;
                     }
                 }
             }
