@@ -22,8 +22,8 @@ namespace Ecommerce.Models
             var db = new DBContext();
             var carrinhoModel = new CarrinhoModel();
             listaItensCarrinho = carrinhoModel.getItensCarrinho(db, carrinho);
-            vlTotalCarrinho = listaItensCarrinho.Sum(i => ((i.vlProduto ?? 0) - (i.vlDesconto ?? 0)) * (i.qtProdutoAtendidos ?? 0));
-            qtTotalPontos = listaItensCarrinho.Sum(i => (i.qtPontosProduto ?? 0) * (i.qtProdutoAtendidos ?? 0));
+            vlTotalCarrinho = CarrinhoModel.TotalValor(listaItensCarrinho);
+            qtTotalPontos = CarrinhoModel.TotalPontos(listaItensCarrinho);
             exibeColunaPontos = carrinho.cdTipoCliente == (int)TipoCliente.distribuidor;
             freteGratis = carrinhoModel.getFreteGratis(db, carrinho.cdCarrinho) >= 100;
 

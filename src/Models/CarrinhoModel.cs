@@ -29,8 +29,8 @@ namespace Ecommerce.Models
             exibeSelecaoAtivao = carrinho.idTipoCarrinho == (int)TipoCarrinho.proposta || isMigracao;
 
             listaItensCarrinho = getItensCarrinho(db, carrinho);
-            vlTotalCarrinho = listaItensCarrinho.Sum(i => ((i.vlProduto ?? 0) - (i.vlDesconto ?? 0)) * (i.qtProdutoAtendidos ?? 0));
-            qtTotalPontos = listaItensCarrinho.Sum(i => (i.qtPontosProduto ?? 0) * (i.qtProdutoAtendidos ?? 0));
+            vlTotalCarrinho = TotalValor(listaItensCarrinho);
+            qtTotalPontos = TotalPontos(listaItensCarrinho);
             qtTotalProdutos = listaItensCarrinho.Sum(i => i.qtProdutoAtendidos ?? 0);
 
             var proposta = db.tb_Proposta.Where(p => p.cdProposta == carrinho.cdProposta).FirstOrDefault();
@@ -92,6 +92,18 @@ namespace Ecommerce.Models
             listaPromocoes = promocoes.Where(p => !p.isBrinde).ToList();
             listaBrindes = promocoes.Where(p => p.isBrinde).ToList();
         }
+
+        /// <summary>
+        /// Valor das quantidades atendidas, com desconto.
+        /// </summary>
+        public static decimal TotalValor(List<CarrinhoItemModel> itens) =>
+            itens.Sum(i => ((i.vlProduto ?? 0) - (i.vlDesconto ?? 0)) * (i.qtProdutoAtendidos ?? 0));
+
+        /// <summary>
+        /// Pontos das quantidades atendidas.
+        /// </summary>
+        public static decimal TotalPontos(List<CarrinhoItemModel> itens) =>
+            itens.Sum(i => (i.qtPontosProduto ?? 0) * (i.qtProdutoAtendidos ?? 0));
 
         /// <summary>
         /// Grava no carrinho a forma de entrega e o frete. Forma 2 é a retirada no centro de
