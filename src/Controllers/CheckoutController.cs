@@ -339,7 +339,8 @@ namespace Ecommerce.Controllers
                     };
                     db.CustomerBilling.Add(customerBilling);
                     db.SaveChanges();
-                    /* Add products to database and to Cart */
+                    /* The cart's saved lines are replaced by the session's, as UpdateDatabaseCart does */
+                    db.CartProducts.RemoveRange(db.CartProducts.Where(c => c.CartId == cartId));
                     foreach (var product in sessionCart)
                     {
                         var cartProduct = new CartProduct()

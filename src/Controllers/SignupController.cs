@@ -59,7 +59,7 @@ namespace Ecommerce.Controllers
             {
                 return View("Error", "Shared");
             }
-            return RedirectToAction("Index", "Login");
+            return Redirect("~/Login/Index");
         }
     }
 }

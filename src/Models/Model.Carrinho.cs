@@ -476,17 +476,18 @@ namespace Ecommerce.Models
                 }
 
                 // The promotion token arrives encrypted and is decrypted and deserialized here
-                // before use. qtAtendida sets the limit on how many units of the offer may be
-                // added.
+                // before use. qtAtendida, less the offer's units already in the cart, sets the
+                // limit on how many units of the offer may be added.
                 PromocaoModel.TokenAdicionarPromocao promocao = NinjaSerializer.Deserialize<PromocaoModel.TokenAdicionarPromocao>(new Crypto().Decrypt(tokenPromocao));
                 if (promocao == null)
                 {
                     throw new Exception("Promoção inválida.");
                 }
 
-                if (promocao.qtAtendida < qtPromocao)
+                int qtPermitida = promocao.qtAtendida - PromocaoModel.QuantidadeNoCarrinho(db, carrinho.cdCarrinho, promocao.cdPromocao, promocao.cdProduto, promocao.qtProduto);
+                if (qtPermitida < qtPromocao)
                 {
-                    throw new Exception("Seu carrinho permite apenas " + promocao.qtAtendida + " unidade(s) desta oferta. Verifique e tente novamente.");
+                    throw new Exception("Seu carrinho permite apenas " + Math.Max(qtPermitida, 0) + " unidade(s) desta oferta. Verifique e tente novamente.");
                 }
 
                 //Busca Itemcaderno 

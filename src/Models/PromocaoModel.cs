@@ -199,6 +199,13 @@ namespace Ecommerce.Models
                     bool isBrinde = item.idBrinde ?? false;
                     decimal precoPor = isBrinde ? 0 : (carrinho.cdTipoCliente == 2 ? item.vlPrecoDistribuidor : item.vlPrecoInicial) ?? 0;
                     int qtProduto = item.nrQuantidade ?? 1;
+                    // O token leva as vezes que o carrinho atende a promoção; a página mostra o
+                    // que resta depois das unidades desta oferta já no carrinho.
+                    int qtRestante = qtAtendida - QuantidadeNoCarrinho(db, carrinho.cdCarrinho, promocao.cdPromocao, item.cdProduto, qtProduto);
+                    if (qtRestante <= 0)
+                    {
+                        continue;
+                    }
                     var token = new TokenAdicionarPromocao
                     {
                         cdCarrinho = carrinho.cdCarrinho,
@@ -218,12 +225,24 @@ namespace Ecommerce.Models
                         isBrinde = isBrinde,
                         precoDe = item.precoDe ?? precoPor,
                         precoPor = precoPor,
-                        qtAtendida = qtAtendida,
+                        qtAtendida = qtRestante,
                         tokenPromocao = new Crypto().Encrypt(NinjaSerializer.Serialize(token))
                     });
                 }
             }
             return retorno;
+        }
+
+        /// <summary>
+        /// Vezes que o carrinho já leva a oferta: as unidades do produto com esta promoção no
+        /// carrinho, divididas pela quantidade da oferta e arredondadas para cima.
+        /// </summary>
+        public static int QuantidadeNoCarrinho(DBContext db, int cdCarrinho, int cdPromocao, string cdProduto, int qtProduto)
+        {
+            int unidades = db.tb_CarrinhoItem.Where(ci => ci.cdCarrinho == cdCarrinho && ci.cdPromocao == cdPromocao && ci.cdProduto == cdProduto)
+                .Sum(ci => (int?)ci.qtdItensSolicitados) ?? 0;
+            qtProduto = Math.Max(qtProduto, 1);
+            return (unidades + qtProduto - 1) / qtProduto;
         }
 
         public PromocaoRegra ValidarPromocao(string formula, List<Produtos> listaProdutos, decimal vlTotalCarrinho, decimal qtTotalPontos)
@@ -334,10 +353,9 @@ namespace Ecommerce.Models
                     count += 1;
                     string promocaoChave = ProcessarOperacaoFormula(operacao, ref listaRegrasVerificadas, count);
 
-                    // Replace(whole, key) swaps the entire remaining group text for the new key,
-                    // so operators past the first three in a group are dropped rather than
-                    // chained; "A0 AND A1 OR A2" becomes "R1" after one step.
-                    formulaNestedSemParenteses = formulaNestedSemParenteses.Replace(formulaNestedSemParenteses, promocaoChave);
+                    // Only the first three tokens become the new key; the rest of the group stays
+                    // and is combined on the next turn, so "A0 AND A1 OR A2" becomes "R1 OR A2".
+                    formulaNestedSemParenteses = string.Join(" ", new[] { promocaoChave }.Concat(arrayNested.Skip(3)));
                     arrayNested = formulaNestedSemParenteses.Split(' ');
                 }
 
@@ -664,8 +682,8 @@ namespace Ecommerce.Models
             return promocao;
         }
         /// <summary>
-        /// Line rule "QTYxLINE": the summed quantity of the line's cart items must be strictly
-        /// greater than QTY. Items are then taken in cart order, each capped at QTY, until their
+        /// Line rule "QTYxLINE": the summed quantity of the line's cart items must be at least
+        /// QTY. Items are then taken in cart order, each capped at QTY, until their
         /// total reaches QTY. With QTY 3 and items of 2 and 5, the sum 7 passes and the items
         /// recorded are 2 and 3.
         /// </summary>
@@ -682,8 +700,8 @@ namespace Ecommerce.Models
             int cdLinhaProduto = int.Parse(parametro[1]);
 
             int sumQtItensCarrinho = listaCarrinhoItens.Where(c => c.cdLinhaProduto == cdLinhaProduto).Sum(i => i.qtProduto);
-            // Strictly greater, so a line total exactly equal to QTY does not meet the rule.
-            if (sumQtItensCarrinho > qtde)
+            // A line total exactly equal to QTY meets the rule, as POB counts its minimum.
+            if (sumQtItensCarrinho >= qtde)
             {
                 IEnumerable<Produtos> itensCarrinhoQueAtendem = listaCarrinhoItens.Where(c => c.cdLinhaProduto == cdLinhaProduto);
 

@@ -31,7 +31,10 @@ namespace Ecommerce.Tests
         [InlineData("FVL(0;0)", true)]
         [InlineData("FPT(40;0)", true)]
         [InlineData("LIN(6x1)", true)]
-        [InlineData("LIN(7x1)", false)]
+        [InlineData("LIN(7x1)", true)]
+        [InlineData("LIN(8x1)", false)]
+        [InlineData("POB(1xA) AND POB(1xC) AND CPT(99)", false)]
+        [InlineData("POB(9xA) AND POB(1xB) OR POB(1xC)", true)]
         public void FormulaCombinesItsRulesWithAndOrAndThresholds(string formula, bool atendida)
         {
             // Cart value 100, points 40.

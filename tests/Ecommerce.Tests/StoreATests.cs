@@ -242,8 +242,10 @@ namespace Ecommerce.Tests
 
             string promocoes = b.Page("/Site/PromocoesAtivas");
             string token = Regex.Match(promocoes, "token=([^']+)'").Groups[1].Value;
-            Assert.Contains("\"Error\":false", Browser.Text(b.Get("/Carrinho/addCarrinhoPromocao?qtPromocao=1&token=" + token)));
             Assert.Contains("permite apenas 1", Browser.Json(b.Get("/Carrinho/addCarrinhoPromocao?qtPromocao=2&token=" + token)));
+            Assert.Contains("\"Error\":false", Browser.Text(b.Get("/Carrinho/addCarrinhoPromocao?qtPromocao=1&token=" + token)));
+            Assert.DoesNotContain("Lleve 2 shampoos", b.Page("/Site/PromocoesAtivas"));
+            Assert.Contains("permite apenas 0", Browser.Json(b.Get("/Carrinho/addCarrinhoPromocao?qtPromocao=1&token=" + token)));
 
             string itens = b.Page("/Carrinho/CarrinhoItens");
             Assert.Contains("Acondicionador Reparador", itens);

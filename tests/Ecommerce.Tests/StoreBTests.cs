@@ -101,7 +101,7 @@ namespace Ecommerce.Tests
             var b = app.NewBrowser();
             var cadastro = b.Post("/Signup", "FirstName", "Sam", "LastName", "Lee", "Email", email, "Password", "Secret123",
                 "Address1", "9 Elm Street", "City", "Austin", "State", "TX", "ZIPCode", "73301");
-            Assert.Equal("/Login", Browser.Location(cadastro));
+            Assert.Equal("/Login/Index", Browser.Location(cadastro));
             Assert.Contains("incorrect", Browser.Text(b.Post("/Login/Index", "EmailAddress", email, "Password", "wrong-one")));
             Assert.Equal("/Account", Browser.Location(b.Post("/Login/Index", "EmailAddress", email, "Password", "Secret123")));
             Assert.Contains("9 Elm Street", b.Page("/Account"));
@@ -116,6 +116,7 @@ namespace Ecommerce.Tests
             Assert.Contains("10 Pine Road", b.Page("/Account"));
 
             b.Get("/Cart/AddToSessionCart?prodID=4");
+            b.Get("/Cart/AddToSessionCart?prodID=1");
             Assert.Equal("/Checkout/ShippingInfo", Browser.Location(b.Get("/Checkout")));
             Assert.Contains("10 Pine Road", b.Page("/Checkout/ShippingInfo"));
             b.Post("/Checkout/ShippingInfo", "CustomerEmail", email, "ShippingFirstName", "Sam", "ShippingLastName", "Lee",
@@ -124,7 +125,9 @@ namespace Ecommerce.Tests
             Assert.Contains("ZV", b.Follow(b.Post("/Checkout/ProcessOrder", Cobranca("5500000000000004"))));
             string compras = b.Page("/Account/Purchases");
             Assert.Contains("Your purchases are listed below", compras);
-            Assert.Contains("Rain Jacket", compras);
+            Assert.Single(Regex.Matches(compras, "<td>Rain Jacket</td>"));
+            Assert.Single(Regex.Matches(compras, "<td>Trail Backpack</td>"));
+            Assert.Equal("2", AppFixture.Sql("StoreB", "select count(*) from CartProduct p join Cart c on c.CartId = p.CartId join User u on u.CustomerId = c.CustomerId where c.IsCurrent = 0 and u.EmailAddress = '" + email + "'"));
 
             Assert.Equal("/Home", Browser.Location(b.Get("/Logout")));
             Assert.StartsWith("/Login/Index", Browser.Location(b.Get("/Account")));
