@@ -312,6 +312,43 @@ namespace Ecommerce.Controllers
             return Json(ret, JsonRequestBehavior.AllowGet);
         }
 
+        //......finaliza o pedido: reserva o estoque, grava o pedido e envia a confirmação
+        public JsonResult FinalizaPedido(CarrinhoModel.CarrinhoFinalizaPedido model)
+        {
+            var ret = new Retorno<object>();
+
+            try
+            {
+                if (ssn.Codigo == 0)
+                {
+                    throw new Exception("O carrinho atual esta em um formato inválido. Código 1003");
+                }
+                CarrinhoModel modelCarrinho = new CarrinhoModel();
+                tb_Carrinho carrinho = modelCarrinho.BuscaCarrinhoSessao(ssn);
+                // O frete volta do token que setFormaEntrega respondeu.
+                var frete = NinjaSerializer.Deserialize<CarrinhoModel.CarrinhoFrete>(new Crypto().Decrypt(model.tokenFrete));
+
+                modelCarrinho.ValidarEstoqueConfirmaCompra(db, carrinho, true, true);
+                var carrinhoItens = db.tb_CarrinhoItem.Where(i => i.cdCarrinho == carrinho.cdCarrinho).ToList();
+                var listaItens = modelCarrinho.getItensCarrinho(db, carrinho);
+                tb_Cliente cliente = db.tb_Cliente.Single(c => c.cdCliente == ssn.Codigo);
+
+                tb_Pedido pedido = new PedidoModel().SalvarPedido(db, CarrinhoModel.TotalValor(listaItens) + frete.vlFrete, carrinho, model, frete, cliente, carrinhoItens, listaItens, ssn);
+                new EmailService().ConfirmacaoPedido(ssn.Email, cliente.nmCliente, pedido.cdPedido, pedido.dtPedido, model.cdFormaPagamento,
+                    frete.cdFormaEntrega == (int)Enumeradores.TipoEntrega.RetirarCentroDistribuicao, pedido.cdPedidoStatus, pedido.vlTotalPedido, Settings.getNmServidor);
+
+                ret.Object = new { pedido.cdPedido };
+                ret.setSucesso();
+            }
+            catch (Exception ex)
+            {
+                Logger.GravarLogErro(ex, model);
+                ret.setErro(ex.Message);
+            }
+
+            return Json(ret, JsonRequestBehavior.AllowGet);
+        }
+
         public int BuscaQuantidadeItensCarrinho()
         {
             int ret = 0;

@@ -285,7 +285,22 @@ namespace Ecommerce.Tests
             Assert.Contains("\"vlFrete\":0", Browser.Text(b.Get("/Carrinho/setFormaEntrega?cdFormaEntrega=2&cdCentroDistribuicao=2")));
             Assert.Contains("\"idFormaPagamento\":2", Browser.Text(b.Get("/Carrinho/setFormaPagamento?cdFormaPagamento=2")));
             Assert.Contains("Endereço de entrega não encontrado.", Browser.Json(b.Get("/Carrinho/setFormaEntrega?cdFormaEntrega=1&cdEndereco=1")));
-            b.Get("/Carrinho/Cancelar");
+
+            // Finishing: without a delivery token nothing is saved; with it the order takes the
+            // items, reserves their stock, queues the e-mail and empties the cart.
+            b.Get("/Carrinho/addCarrinhoItem?cdCadernoItem=1&qtItem=2&kitSugestao=false");
+            string pedidos = AppFixture.Sql("StoreA", "select count(*) from tb_Pedido");
+            Assert.Contains("Token inválido.", Browser.Json(b.Post("/Carrinho/FinalizaPedido", "cdFormaPagamento", "2")));
+            Assert.Equal(pedidos, AppFixture.Sql("StoreA", "select count(*) from tb_Pedido"));
+            string tk = Regex.Match(Browser.Text(b.Get("/Carrinho/setFormaEntrega?cdFormaEntrega=1&cdEndereco=3")), "\"tk\":\"([^\"]+)\"").Groups[1].Value;
+            string fim = Browser.Text(b.Post("/Carrinho/FinalizaPedido", "tokenFrete", tk, "cdFormaPagamento", "2", "permiteEntregaVizinho", "true", "nomeEntregaVizinho", "Rosa"));
+            string pedido = Regex.Match(fim, "\"cdPedido\":(\\d+)").Groups[1].Value;
+            Assert.NotEqual("", pedido);
+            Assert.Equal("2|185000|205000", AppFixture.Sql("StoreA", "select (select count(*) from tb_PedidoItem where cdPedido = p.cdPedido), cast(vlTotalItens as int), cast(vlTotalPedido as int) from tb_Pedido p where cdPedido = " + pedido));
+            Assert.Equal("P001:2|P002:1", AppFixture.Sql("StoreA", "select group_concat(cdProduto || ':' || qtEmpenho, '|') from (select * from tb_Reserva where cdPedido = " + pedido + " order by cdProduto)"));
+            Assert.Contains("Rosa", AppFixture.Sql("StoreA", "select dsObservacao from tb_PedidoEndereco where cdPedido = " + pedido));
+            Assert.Contains(pedido, Email("cliente@pelvofen.example", "Confirmación de Pedido"));
+            Assert.Equal("0", Browser.Text(b.Get("/Carrinho/BuscaQuantidadeItensCarrinho")));
         }
 
         [Fact]
