@@ -105,17 +105,20 @@ INSERT INTO tb_Proposta (cdProposta, nmProposta, dsProposta, dsInfoProposta, dtI
  (1, 'Activación Básica', 'Básica', 'Compra mínima de 200.000', '2020-01-01 00:00:00', '2099-12-31 00:00:00', 200000, 0, 1);
 INSERT INTO tb_PropostaItem (cdProposta, cdProduto, qtProduto, idBrinde, vlProduto) VALUES (1, 'SRV01', 1, 0, 50000);
 
--- Customers: 1 distributor (sponsor, distribution centre 1), 2 consumer, 3 registered and not activated.
+-- Customers: 1 distributor (sponsor, distribution centre 1), 2 consumer, 3 registered and not activated,
+-- 5 an older consumer with no cédula.
 INSERT INTO tb_Cliente (cdCliente, cdSexo, cdCentroDistribuicao, cdPatrocinador, cdTipoProposta, cdTipoCliente, nmPrimeiroNome, nmSobrenome, nmCliente, nrIdentidade, nrRUC, dtNascimento, nrFoneRes, nrFoneCom, nrFoneCel, dsEmail, idStatus, idMigrado, idEndCorr, idPendenteDocumento, dtAtualizado, dtCadastro, dtAtivacao) VALUES
  (1, 2, 1, 1, 1, 2, 'María', 'González', 'María González', '1234567', NULL, '1985-05-10 00:00:00', NULL, NULL, '0981000001', 'distribuidor@pelvofen.example', 1, 0, 0, 0, '2025-01-01 00:00:00', '2025-01-01 00:00:00', '2025-01-02 00:00:00'),
  (2, 1, 1, 1, NULL, 1, 'Carlos', 'Benítez', 'Carlos Benítez', '2345678', NULL, '1990-08-20 00:00:00', NULL, NULL, '0981000002', 'cliente@pelvofen.example', 1, 0, 0, 0, '2025-02-01 00:00:00', '2025-02-01 00:00:00', '2025-02-02 00:00:00'),
  (3, 1, 1, 1, NULL, 1, 'Lucía', 'Ramírez', 'Lucía Ramírez', '3456789', NULL, '1995-03-15 00:00:00', NULL, NULL, '0981000003', 'nuevo@pelvofen.example', 1, 0, 0, 0, '2026-01-01 00:00:00', '2026-01-01 00:00:00', NULL),
- (4, 1, 1, 1, NULL, 2, 'Jorge', 'Duarte', 'Jorge Duarte', '4567891', NULL, '1988-11-30 00:00:00', NULL, NULL, '0981000004', 'activacion@pelvofen.example', 1, 0, 0, 0, '2026-02-01 00:00:00', '2026-02-01 00:00:00', '2026-02-02 00:00:00');
+ (4, 1, 1, 1, NULL, 2, 'Jorge', 'Duarte', 'Jorge Duarte', '4567891', NULL, '1988-11-30 00:00:00', NULL, NULL, '0981000004', 'activacion@pelvofen.example', 1, 0, 0, 0, '2026-02-01 00:00:00', '2026-02-01 00:00:00', '2026-02-02 00:00:00'),
+ (5, 2, 1, 1, NULL, 1, 'Rosa', 'Vera', 'Rosa Vera', NULL, NULL, '1979-07-07 00:00:00', NULL, NULL, '0981000005', 'sincedula@correo.example', 1, 0, 0, 0, '2024-06-01 00:00:00', '2024-06-01 00:00:00', '2024-06-02 00:00:00');
 INSERT INTO tb_Usuario (UserID, cdCliente, cdFuncionario, cdCentroDistribuicao, dsLogin, dsSenha, dsUsuario, idStatus, cdGrupoAcesso, dtAtivacaoEmail) VALUES
  (X'D4C3B2A1010000408000000000000001', 1, NULL, NULL, 'distribuidor@pelvofen.example', 'UFyE11BhtQ6l4WwBLImcKqVjnmA=', 'tiendamaria', 1, NULL, '2025-01-02 00:00:00'),
  (X'D4C3B2A1020000408000000000000002', 2, NULL, NULL, 'cliente@pelvofen.example', 'iKKjC3/pjF5MH3mKiRkQbo8jCC4=', NULL, 1, NULL, '2025-02-02 00:00:00'),
  (X'D4C3B2A1030000408000000000000003', 3, NULL, NULL, 'nuevo@pelvofen.example', '', NULL, 0, NULL, NULL),
- (X'D4C3B2A1040000408000000000000004', 4, NULL, NULL, 'activacion@pelvofen.example', 'm4rch1zH0UIDays8b5S+l4vwN8U=', 'tiendajorge', 1, NULL, '2026-02-02 00:00:00');
+ (X'D4C3B2A1040000408000000000000004', 4, NULL, NULL, 'activacion@pelvofen.example', 'm4rch1zH0UIDays8b5S+l4vwN8U=', 'tiendajorge', 1, NULL, '2026-02-02 00:00:00'),
+ (X'D4C3B2A1050000408000000000000005', 5, NULL, NULL, 'sincedula@correo.example', '', NULL, 1, NULL, '2024-06-02 00:00:00');
 INSERT INTO tb_CentroDistribuicao (cdCentroDistribuicao, cdCliente, nmCentroDistribuicao, nrFoneRes, nrFoneCom, nrFoneCel, dsEmail, idStatus) VALUES
  (1, 1, 'Centro de Distribución Asunción', NULL, 21600000, 981000001, 'centro.asuncion@pelvofen.example', 1),
  (2, 1, 'Centro de Distribución Ciudad del Este', NULL, 61500000, 983000001, 'centro.cde@pelvofen.example', 1);

@@ -93,7 +93,7 @@ namespace Ecommerce.Controllers
                                      u => u.cdCliente,
                                      c => c.cdCliente,
                                      (u, c) => new { u, c })
-                                     .Where(h => (h.u.dsLogin == dsEmail || h.c.nrIdentidade == CI) && h.u.idStatus == true)
+                                     .Where(h => (h.u.dsLogin == dsEmail || (!string.IsNullOrEmpty(CI) && h.c.nrIdentidade == CI)) && h.u.idStatus == true)
                                      .Select(h => h.u)
                                      .FirstOrDefault();
                 if (usr != null)

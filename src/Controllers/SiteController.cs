@@ -56,7 +56,7 @@ namespace Ecommerce.Controllers
                 {
                     if (ssn.Codigo > 0)
                     {
-                        ssn = new Sessao();
+                        ssn = new Sessao(null);
                     }
                     ssn.CodigoIndicacao = cli.cdCliente;
                     ssn.NomeIndicacao = cli.nmCliente;

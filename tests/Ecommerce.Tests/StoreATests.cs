@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -29,6 +31,26 @@ namespace Ecommerce.Tests
             AppFixture.Sql("StoreA", "select dsCorpo from tb_Email where emailDestino = '" + destino + "' and dsAssunto like '" + assunto + "%' order by cdEmail desc limit 1");
 
         private static string Token(string corpo, string caminho) => Regex.Match(corpo, caminho + "/([^\"<]+)").Groups[1].Value;
+
+        /// <summary>What a form of the page posts: each named input's value and each select's chosen option.</summary>
+        private static Dictionary<string, string> Formulario(string html, string id)
+        {
+            string form = Regex.Match(html, "<form id=\"" + id + "\"[\\s\\S]*?</form>").Value;
+            var campos = new Dictionary<string, string>();
+            foreach (Match m in Regex.Matches(form, "<input[^>]* name=\"([^\"]+)\" value=\"([^\"]*)\""))
+            {
+                campos[m.Groups[1].Value] = m.Groups[2].Value;
+            }
+            foreach (Match m in Regex.Matches(form, "<select[^>]* name=\"([^\"]+)\"[^>]*>([\\s\\S]*?)</select>"))
+            {
+                var opcoes = Regex.Matches(m.Groups[2].Value, "<option(?: value=\"([^\"]*)\")?([^>]*)>([^<]*)<").Cast<Match>().ToList();
+                var opcao = opcoes.FirstOrDefault(o => o.Groups[2].Value.Contains("selected")) ?? opcoes.First();
+                campos[m.Groups[1].Value] = opcao.Groups[1].Success ? opcao.Groups[1].Value : opcao.Groups[3].Value;
+            }
+            return campos;
+        }
+
+        private static string[] Pares(Dictionary<string, string> campos) => campos.SelectMany(c => new[] { c.Key, c.Value }).ToArray();
 
         [Fact]
         public void HomeShowsBannersProductListsLinesAndTheCategoryMenu()
@@ -118,6 +140,16 @@ namespace Ecommerce.Tests
             Assert.Contains("Usuario no encontrado.", b.Page("/Site/IndicacaoInvalida"));
             Assert.DoesNotContain("Tienda de", b.Page("/Site/Sair"));
             Assert.Equal("true", Browser.Text(b.Get("/Site/keepsession")));
+
+            // Signed-in customers who follow the link each get a session and a cart of their own.
+            var carlos = Entrar(app, "cliente@pelvofen.example", "Cliente123");
+            var maria = Entrar(app, "distribuidor@pelvofen.example", "Distribuidor1");
+            carlos.Get("/tiendamaria");
+            maria.Get("/tiendamaria");
+            carlos.Get("/Carrinho/addCarrinhoItem?cdCadernoItem=2&qtItem=1&kitSugestao=false");
+            Assert.Equal("1", Browser.Text(carlos.Get("/Carrinho/BuscaQuantidadeItensCarrinho")));
+            Assert.Equal("0", Browser.Text(maria.Get("/Carrinho/BuscaQuantidadeItensCarrinho")));
+            carlos.Get("/Carrinho/Cancelar");
         }
 
         [Fact]
@@ -156,23 +188,27 @@ namespace Ecommerce.Tests
         public void RegistrationActivationAndFirstSignIn()
         {
             var b = app.NewBrowser();
-            string cadastro = b.Page("/Cadastro/ClienteFeliz");
-            string token = Regex.Match(cadastro, "name=\"token\" value=\"([^\"]+)\"").Groups[1].Value;
-            Assert.Contains("Central", Browser.Json(b.Get("/Cliente/ObterDepartamentos")));
-            Assert.Contains("San Lorenzo", Browser.Json(b.Get("/Cliente/ListarDistritos?departamento=Central")));
+            var formulario = Formulario(b.Page("/Cadastro/ClienteFeliz"), "cadastro");
+            Assert.Contains("Gran Asunción", Browser.Json(b.Get("/Cliente/ObterDepartamentos")));
+            Assert.Contains("\"cdDistrito\":2,\"nmDistrito\":\"San Lorenzo\"", Browser.Json(b.Get("/Cliente/ListarDistritos?departamento=Central")));
             Assert.Contains("María González", Browser.Json(b.Get("/Cliente/Pesquisar?search=Mar")));
             string sufixo = Guid.NewGuid().ToString("N").Substring(0, 6);
             string email = "ana" + sufixo + "@example.com";
             string cedula = "9." + new Random().Next(100000, 999999);
-            string[] campos =
+            // No sponsor chosen: the page takes the random one instead of posting 0.
+            string patrocinador = Regex.Match(Browser.Text(b.Get("/Cliente/PesquisaAleatoriaPatrocinador")), "\"cdPatrocinador\":(\\d+)").Groups[1].Value;
+            foreach (var campo in new Dictionary<string, string>
             {
-                "token", token, "model.cdCliente", "0", "model.cdTipoCliente", "1", "model.cdPatrocinador", "1",
-                "model.nmPrimeiroNome", "Ana", "model.nmSobrenome", "Sosa", "model.nrIdentidade", cedula,
-                "model.nrRUC", "NaN", "model.dtNascimento", "1991-04-05", "model.cdSexo", "2", "model.dsEmail", email,
-                "model.nrFoneCel", "0981-222", "model.nrFoneRes", "NaN", "model.nrFoneCom", "NaN",
-                "modelEndereco[0].cdEndereco", "0", "modelEndereco[0].cdDistrito", "2", "modelEndereco[0].dsEndereco", "Calle Sol 5",
-                "modelEndereco[0].nmEndereco", "Casa", "modelEndereco[0].idPrincipal", "true", "modelEndereco[0].idEnderecoEntrega", "true"
-            };
+                ["model.cdPatrocinador"] = patrocinador, ["model.nmPrimeiroNome"] = "Ana", ["model.nmSobrenome"] = "Sosa",
+                ["model.nrIdentidade"] = cedula, ["model.nrRUC"] = "NaN", ["model.dtNascimento"] = "1991-04-05", ["model.cdSexo"] = "2",
+                ["model.dsEmail"] = email, ["model.nrFoneCel"] = "0981-222", ["model.nrFoneRes"] = "NaN",
+                ["modelEndereco[0].nmDepartamento"] = "Central", ["modelEndereco[0].cdDistrito"] = "2", ["modelEndereco[0].nmDistrito"] = "San Lorenzo",
+                ["modelEndereco[0].nmRegiao"] = "Gran Asunción", ["modelEndereco[0].dsEndereco"] = "Calle Sol 5"
+            })
+            {
+                formulario[campo.Key] = campo.Value;
+            }
+            string[] campos = Pares(formulario);
             Assert.Contains("ANA SOSA", Browser.Json(b.Post("/Cliente/Salvar", campos)));
             Assert.Equal(cedula.Replace(".", ""), AppFixture.Sql("StoreA", "select nrIdentidade from tb_Cliente where dsEmail = '" + email + "'"));
             Assert.Contains("\"Error\":true", Browser.Text(b.Post("/Cliente/Salvar", campos)));
@@ -185,14 +221,20 @@ namespace Ecommerce.Tests
 
             var nova = Entrar(app, email, "Segura123");
             Assert.Contains("Hola, ANA", nova.Page("/"));
-            Assert.Contains("Calle Sol 5", nova.Page("/Cliente/MeusDadosCadastrais"));
+            // "Mis datos" posts back the address it was given: its date and district name stay.
+            string dados = nova.Page("/Cliente/MeusDadosCadastrais");
+            Assert.Contains("Calle Sol 5", dados);
+            Assert.Contains("\"Error\":false", Browser.Text(nova.Post("/Cliente/Salvar", Pares(Formulario(dados, "cadastro")))));
+            Assert.Equal("San Lorenzo|Gran Asunción|1", AppFixture.Sql("StoreA", "select e.nmDistrito, e.nmRegiao, e.dtCadastro > '2000' from tb_Endereco e join tb_Cliente c on c.cdCliente = e.cdCliente where c.dsEmail = '" + email + "'"));
         }
 
         [Fact]
         public void ForgottenPasswordMailLinkAndNewPassword()
         {
             var b = app.NewBrowser();
-            Assert.Contains("O e-mail informado não consta em nossos registros", Browser.Json(b.Post("/Login/SolicitarAlteracaoSenha", "dsEmail", "", "CI", "")));
+            string correios = AppFixture.Sql("StoreA", "select count(*) from tb_Email");
+            Assert.Contains("O e-mail informado não consta em nossos registros", Browser.Json(b.Post("/Login/SolicitarAlteracaoSenha", "dsEmail", "quien@desconocido.example")));
+            Assert.Equal(correios, AppFixture.Sql("StoreA", "select count(*) from tb_Email"));
             Assert.Contains("Enviamos um e-mail", Browser.Json(b.Post("/Login/SolicitarAlteracaoSenha", "dsEmail", "", "CI", "2345678")));
             string corpo = Email("cliente@pelvofen.example", "Restablecer");
             Assert.Contains("Hola, Carlos", corpo);
