@@ -21,9 +21,10 @@ CREATE TABLE Electroes (
     IsDeleted TEXT
 );
 
--- The admin account that HomeController.Login compares with.
-INSERT INTO signups (Email, Password) VALUES ('admin@mail.example', '<admin-password>');
-INSERT INTO signups (Email, Password) VALUES ('buyer@mail.example', 'buyer123');
+-- The admin account that HomeController.Login compares with (ShopAdmin* settings), and a buyer
+-- (buyer123); passwords are stored hashed (System.Web.Helpers.Crypto.HashPassword).
+INSERT INTO signups (Email, Password) VALUES ('admin@mail.example', 'AG2mnBgQ/SEakbWJD2NPhaqmZkPGBdeWWKq5pw6UlrRTCK2LB2kF9Ye+0+rYq7C/6Q==');
+INSERT INTO signups (Email, Password) VALUES ('buyer@mail.example', 'ABC9rAIHzcg1dwzNjcdiB608NEX3xZExzZ08NRG3q3aHECIvq+GivLQVmJ0973cmEQ==');
 
 INSERT INTO Products (Name, Price, Image, IsDeleted) VALUES
 ('Denim Shirt', '35', 'shirt.png', 'No'),

@@ -48,7 +48,7 @@ CREATE TABLE BillingInformation (
     State TEXT NOT NULL,
     ZIPCode TEXT NOT NULL,
     CreditCard TEXT NOT NULL,
-    CVC TEXT NOT NULL,
+    CVC TEXT,
     ExpMonth INTEGER NOT NULL,
     ExpYear INTEGER NOT NULL,
     UserId INTEGER NOT NULL,
@@ -70,4 +70,5 @@ INSERT INTO Product (Name, FullPrice, CurrentPrice, PercentOff, ImagePath, StarR
 INSERT INTO Customer (CustomerEmail, Address1, Address2, City, State, ZIPCode) VALUES
 ('jane.doe@example.com', '12 Main Street', NULL, 'Springfield', 'IL', '62701');
 INSERT INTO User (FirstName, LastName, EmailAddress, Password, CustomerId) VALUES
-('Jane', 'Doe', 'jane.doe@example.com', 'Password123', 1);
+-- Password123, hashed as the sign-up stores it (System.Web.Helpers.Crypto.HashPassword)
+('Jane', 'Doe', 'jane.doe@example.com', 'AFYfblbeyMyHFpDgDm5wN6wnBf3E3w2gkQ2k6BI5s/4Omw+W1XMFlbwVUO921eSqHw==', 1);

@@ -28,9 +28,10 @@ namespace Ecommerce.Classes
 
                 return Enviar("PELVOFEN - Temos uma recomendação para você!", email, emailDestino, get_htm);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 var error = new { nome, email, linkPost, mensagem, emailDestino, nomeDestino };
+                Logger.GravarLogErro(ex, error);
             }
 
             return false;
@@ -41,8 +42,8 @@ namespace Ecommerce.Classes
         {
             try
             {
-                SmtpClient smtp = new SmtpClient(ConfigurationManager.AppSettings["EmailHost"], int.Parse(ConfigurationManager.AppSettings["EmailPorta"]));
-                MailMessage mail = new MailMessage(ConfigurationManager.AppSettings["EmailConta"], para);
+                using SmtpClient smtp = new SmtpClient(ConfigurationManager.AppSettings["EmailHost"], int.Parse(ConfigurationManager.AppSettings["EmailPorta"]));
+                using MailMessage mail = new MailMessage(ConfigurationManager.AppSettings["EmailConta"], para);
 
                 mail.IsBodyHtml = true;
 
@@ -59,9 +60,10 @@ namespace Ecommerce.Classes
                 return true;
             }
 
-            catch (Exception)
+            catch (Exception ex)
             {
                 var error = new { de, para, assunto, html };
+                Logger.GravarLogErro(ex, error);
             }
 
             return false;

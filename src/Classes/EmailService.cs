@@ -202,6 +202,7 @@ namespace Ecommerce.Classes
                     }
                 }
 
+                Logger.GravarLogErro(ex, x);
                 ret.setErro("Erro ao enviar E-mail Confirmação de Pedido");
             }
             catch (Exception ex)

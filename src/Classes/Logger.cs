@@ -42,7 +42,7 @@ namespace Ecommerce.Classes
         {
             try
             {
-                DBContext db = new DBContext();
+                using DBContext db = new DBContext();
                 tb_Log log = new tb_Log();
 
                 log.dsServico = dsServico;

@@ -157,7 +157,7 @@ namespace Ecommerce.Classes
         {
             Retorno<Sessao> rt = new Retorno<Sessao>();
             tb_Usuario usr = null;
-            var db = new DBPelvofenParaguai();
+            using var db = new DBPelvofenParaguai();
             db.Configuration.LazyLoadingEnabled = false;
 
             try
@@ -255,6 +255,12 @@ namespace Ecommerce.Classes
             if (user != null)
             {
                 Sessao ssnModel = Sessao.Buscar();
+                // A session of another signed-in user is not carried over: a new one, with its own
+                // id and cart, takes its place.
+                if (ssnModel.Codigo != 0 && ssnModel.UserID != user.UserID)
+                {
+                    ssnModel = new Sessao(null);
+                }
 
                 var culture = System.Threading.Thread.CurrentThread.CurrentUICulture.Name;
                 ssnModel.Cultura = culture;
@@ -280,7 +286,7 @@ namespace Ecommerce.Classes
 
         private void CriarSessaoCliente(Sessao ssnModel, tb_Usuario usr, bool isMigracaoProposta)
         {
-            var db = new DBPelvofenParaguai();
+            using var db = new DBPelvofenParaguai();
             var cliente = db.tb_Cliente.Where(u => u.cdCliente == usr.cdCliente).Select(u => new
             {
                 u.cdCliente,

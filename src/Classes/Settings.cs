@@ -11,7 +11,8 @@ namespace Ecommerce.Classes
         {
             get
             {
-                return new DBContext().Database.SqlQuery<DateTime>("select hora = dbo.Lahora()").FirstOrDefault();
+                using var db = new DBContext();
+                return db.Database.SqlQuery<DateTime>("select hora = dbo.Lahora()").FirstOrDefault();
             }
         }
 

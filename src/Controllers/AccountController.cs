@@ -3,13 +3,28 @@ using Ecommerce.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Web.Helpers;
 using System.Web.Mvc;
+using System.Web.Security;
 
 namespace Ecommerce.Controllers
 {
     [Authorize]
     public class AccountController : Controller
     {
+        /// <summary>
+        /// The account pages read the customer from the session; when the session has expired
+        /// while the sign-in cookie is still valid, the visitor signs in again.
+        /// </summary>
+        protected override void OnActionExecuting(ActionExecutingContext filterContext)
+        {
+            if (Session["loggedIn"] == null)
+            {
+                FormsAuthentication.SignOut();
+                filterContext.Result = new RedirectResult(FormsAuthentication.LoginUrl);
+            }
+        }
+
         [Authorize]
         public ActionResult Index()
         {
@@ -74,7 +89,7 @@ namespace Ecommerce.Controllers
             }
             catch (Exception e)
             {
-                return View("Error", "Shared");
+                return View("Error");
             }
         }
 
@@ -131,7 +146,7 @@ namespace Ecommerce.Controllers
             }
             catch (Exception e)
             {
-                return View("Error", "Shared");
+                return View("Error");
             }
             return RedirectToAction("Index", "Account");
         }
@@ -155,7 +170,7 @@ namespace Ecommerce.Controllers
             }
             catch (Exception e)
             {
-                return View("Error", "Shared");
+                return View("Error");
             }
         }
 
@@ -199,7 +214,7 @@ namespace Ecommerce.Controllers
 
                         foreach (var user in users)
                         {
-                            user.Password = request.NewPassword;
+                            user.Password = Crypto.HashPassword(request.NewPassword);
                         }
                         changesMade = true;
 
@@ -241,7 +256,7 @@ namespace Ecommerce.Controllers
             }
             catch (Exception e)
             {
-                return View("Error", "Shared");
+                return View("Error");
             }
         }
 

@@ -39,8 +39,9 @@ namespace Ecommerce.Controllers
                                                                     productURL = p.ProductURL
                                                                 });
 
-                // Clearing the flag here means an "Updated" notice set by the cart actions shows
-                // on one rendering of the page only.
+                // The flag is handed to the view before it is cleared, so an "Updated" notice set
+                // by the cart actions shows on one rendering of the page only.
+                ViewBag.CartWasUpdated = Session["cartWasUpdated"];
                 Session["cartWasUpdated"] = "";
                 return View("Index", CartView);
             }
@@ -111,6 +112,12 @@ namespace Ecommerce.Controllers
                     sessionCart.RemoveAt(i--);
                 }
             }
+            if (Session["loggedIn"] != null)
+            {
+                sessionCart = UpdateDatabaseCart(sessionCart);
+            }
+            Session["cart"] = sessionCart;
+            UpdateSessionCartQuantity(sessionCart);
             Session["cartWasUpdated"] = "Updated";
             return RedirectToAction("Index", "Cart");
         }
@@ -160,8 +167,12 @@ namespace Ecommerce.Controllers
 
             }
             
-            // Redirects back to the page that sent the request, which needs a Referer header to be
-            // present.
+            // Redirects back to the page that sent the request; without a Referer header it
+            // goes to the cart.
+            if (Request.UrlReferrer == null)
+            {
+                return RedirectToAction("Index", "Cart");
+            }
             return Redirect(Request.UrlReferrer.ToString());
         }
 
@@ -359,6 +370,8 @@ namespace Ecommerce.Controllers
                         db.CartProducts.Add(product);
                         db.SaveChanges();
                     }
+                    // Saved once more for an empty session list, whose removals the loop never saves.
+                    db.SaveChanges();
                     return sessionCart;
                 }
             }

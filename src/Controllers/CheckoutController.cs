@@ -195,7 +195,7 @@ namespace Ecommerce.Controllers
             }
             catch (Exception)
             {
-                return View("Error", "Shared");
+                return View("Error");
             }
         }
 
@@ -256,7 +256,11 @@ namespace Ecommerce.Controllers
                 return RedirectToAction("Index", "Cart");
             }
             var checkoutInfo = (ShippingAndBillingViewModel)Session["checkoutInfo"];
-            var lastFourDigits = checkoutInfo.BillingCreditCard.Substring(12, 4);
+            if (checkoutInfo?.BillingCreditCard == null)
+            {
+                return RedirectToAction("BillingInfo");
+            }
+            var lastFourDigits = checkoutInfo.BillingCreditCard.Substring(checkoutInfo.BillingCreditCard.Length - 4);
             var confirmationCreditCard = "Credit card ending in " + lastFourDigits;
             ViewBag.CCN = confirmationCreditCard;
             var cartSummary = GetCartProducts();
@@ -291,6 +295,7 @@ namespace Ecommerce.Controllers
             try
             {
                 using (var db = new MileraCommerceDbContext())
+                using (var transaction = db.Database.BeginTransaction())
                 {
                     if (productOverview.ShippingAndBilling.CartId.Value < 0) //create a new ID in the database for this user
                     {
@@ -319,8 +324,9 @@ namespace Ecommerce.Controllers
                         City = productOverview.ShippingAndBilling.BillingCity,
                         State = productOverview.ShippingAndBilling.BillingState,
                         ZIPCode = productOverview.ShippingAndBilling.BillingZIPCode,
-                        CreditCard = productOverview.ShippingAndBilling.BillingCreditCard,
-                        CVC = productOverview.ShippingAndBilling.BillingCVC,
+                        /* only the card's last four digits are kept, and never its security code */
+                        CreditCard = "************" + productOverview.ShippingAndBilling.BillingCreditCard.Substring(productOverview.ShippingAndBilling.BillingCreditCard.Length - 4),
+                        CVC = null,
                         ExpMonth = productOverview.ShippingAndBilling.BillingExpMonth,
                         ExpYear = productOverview.ShippingAndBilling.BillingExpYear,
                         UserId = productOverview.ShippingAndBilling.UserId,
@@ -356,6 +362,7 @@ namespace Ecommerce.Controllers
                     var currentCart = db.Carts.Where(c => c.CartId == cartId).FirstOrDefault();
                     currentCart.IsCurrent = 0;
                     db.SaveChanges();
+                    transaction.Commit();
 
                     Session.Remove("cart");
                     Session.Remove("cartQuantity");

@@ -177,8 +177,9 @@ namespace Ecommerce.Controllers
                     centroDist = u.cdCentroDistribuicao,
                 }).ToList<object>();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Logger.GravarLogErro(e, search);
             }
 
             return Json(model, JsonRequestBehavior.AllowGet);
@@ -201,8 +202,9 @@ namespace Ecommerce.Controllers
                     centroDist = u.u.cdCentroDistribuicao,
                 }).OrderBy(n => Guid.NewGuid()).First();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Logger.GravarLogErro(e, null);
             }
             return Json(patrocinador, JsonRequestBehavior.AllowGet);
         }
@@ -238,7 +240,7 @@ namespace Ecommerce.Controllers
 
                 if(model.cdTipoCliente == 2)
                 {
-                    if(dsUsuario == string.Empty)
+                    if(string.IsNullOrEmpty(dsUsuario))
                     {
                         throw new Exception(Language.msgInformeNomeUsuario);
                     }
@@ -506,7 +508,8 @@ namespace Ecommerce.Controllers
             }
             catch (Exception e)
             {
-                db.Database.CurrentTransaction.Rollback();
+                // Null once the transaction was committed, when only the e-mail failed.
+                db.Database.CurrentTransaction?.Rollback();
                 retorno.setErro(e.Message);
             }
 
@@ -549,7 +552,9 @@ namespace Ecommerce.Controllers
 
                 var token = (from c in db.tb_Cliente
                              join u in db.tb_Usuario on c.cdCliente equals u.cdCliente
-                             select new { c, u }).Where(u => u.u.cdCliente == model.cdCliente && u.u.dsSenha == "").Select(u => new LoginSRMModel
+                             select new { c, u }).Where(u => u.u.cdCliente == model.cdCliente && u.u.dsSenha == ""
+                                 && !string.IsNullOrEmpty(model.dsEmail) && u.c.dsEmail == model.dsEmail
+                                 && !string.IsNullOrEmpty(model.nrIdentidade) && u.c.nrIdentidade == model.nrIdentidade).Select(u => new LoginSRMModel
                              {
                                  userID = u.u.UserID,
                                  dtExpiracao = hoje

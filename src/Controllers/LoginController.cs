@@ -33,7 +33,8 @@ namespace Ecommerce.Controllers
             using (var milera = new MileraCommerceDbContext())
             {
                 string email = (EmailAddress ?? string.Empty).Trim().ToLower();
-                var user = milera.Users.Where(u => u.EmailAddress.ToLower() == email && u.Password == Password).FirstOrDefault();
+                var user = milera.Users.Where(u => u.EmailAddress.ToLower() == email).ToList()
+                    .FirstOrDefault(u => Password != null && System.Web.Helpers.Crypto.VerifyHashedPassword(u.Password, Password));
                 if (user == null)
                 {
                     ViewBag.Message = "The e-mail or password is incorrect.";
@@ -187,6 +188,8 @@ namespace Ecommerce.Controllers
                         db.SaveChanges();
                         ret.setSucesso();
                     }
+                    else
+                        throw new Exception("O link para alteração de senha é inválido ou já foi utilizado.");
                 }
             }
             catch (Exception ex)
@@ -351,7 +354,7 @@ namespace Ecommerce.Controllers
                     }
 
                 }
-                catch (WebException ex)
+                catch (WebException ex) when (ex.Response != null)
                 {
                     using (WebResponse response = ex.Response)
                     {
@@ -420,6 +423,7 @@ namespace Ecommerce.Controllers
             return RedirectToAction(nameof(Controllers.LoginController.Sair), nameof(Controllers.LoginController).Replace("Controller", ""));
         }
 
+        [NonAction]
         public Retorno<Sessao> ValidarAcesso(String UsuarioMaster, String Usuario, String Senha, bool isFacebook = false, bool carrinhoMigracao = false)
         {
             Retorno<Sessao> ret = new Retorno<Sessao>();

@@ -15,7 +15,7 @@ namespace Ecommerce.Controllers
             Session.Remove("userId");
             Session.Remove("cart");
             Session.Remove("cartQuantity");
-            ViewBag.Message = "You've been successfully signed out.";
+            TempData["Message"] = "You've been successfully signed out.";
             return RedirectToAction("Index", "Home");
         }
 

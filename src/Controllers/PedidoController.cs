@@ -47,7 +47,8 @@ namespace Ecommerce.Controllers
             Retorno<Object> ret = new Retorno<object>();
             try
             {
-                tb_PedidoPagamento busca = db.tb_PedidoPagamento.Where(u => u.cdPedido == model.cdPedido).FirstOrDefault();
+                // Only an order of the signed-in client takes the receipt.
+                tb_PedidoPagamento busca = db.tb_PedidoPagamento.Where(u => u.cdPedido == model.cdPedido && db.tb_Pedido.Any(p => p.cdPedido == u.cdPedido && p.cdCliente == ssn.Codigo)).FirstOrDefault();
                 if (busca != null)
                 {
                     if (!String.IsNullOrEmpty(strNmArquivo))
@@ -71,6 +72,10 @@ namespace Ecommerce.Controllers
             catch (Exception ex)
             {
                 ret.setErro(ex.Message);
+            }
+            finally
+            {
+                img?.Dispose();
             }
             return Json(ret, JsonRequestBehavior.AllowGet);
         }

@@ -3,6 +3,7 @@ using Ecommerce.Data.Entities;
 using Ecommerce.Models;
 using System;
 using System.Web;
+using System.Web.Helpers;
 using System.Web.Mvc;
 
 namespace Ecommerce.Controllers
@@ -49,7 +50,7 @@ namespace Ecommerce.Controllers
                         LastName = request.LastName,
                         EmailAddress = request.Email,
                         CustomerId = customerId,
-                        Password = request.Password
+                        Password = Crypto.HashPassword(request.Password)
                     };
                     db.Users.Add(newUserSignup);
                     db.SaveChanges();
@@ -57,7 +58,7 @@ namespace Ecommerce.Controllers
             }
             catch (Exception)
             {
-                return View("Error", "Shared");
+                return View("Error");
             }
             return Redirect("~/Login/Index");
         }

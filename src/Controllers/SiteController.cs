@@ -391,7 +391,7 @@ namespace Ecommerce.Controllers
                 }
                 else
                 {
-                    cat = model.IDCategoria.Value;
+                    cat = model.IDCategoria ?? 0;
                 }
                 if (cat > 0)
                 {
@@ -549,6 +549,7 @@ namespace Ecommerce.Controllers
                             }).ToList();
             }
             catch (Exception e) { 
+                Logger.GravarLogErro(e, null);
             }
             return retorno;
         }
@@ -571,6 +572,7 @@ namespace Ecommerce.Controllers
             }
             catch (Exception e)
             {
+                Logger.GravarLogErro(e, null);
             }
             return retorno;
         }
@@ -627,11 +629,11 @@ namespace Ecommerce.Controllers
                                                 Nome = u.nmProduto,
                                                 Imagem = u.dsImagem,
                                                 Linha = u.tb_LinhaProduto.dsLinhaProduto,
-                                                ValorRM = (carrinho.cdTipoCliente == 1
-                                                            ? c.vlPrecoInicial
+                                                ValorRM = (carrinho.cdTipoCliente == 2
+                                                            ? c.vlPrecoDistribuidor
                                                             : (c.vlPrecoInicial == 0
                                                                ? c.vlPrecoDistribuidor
-                                                               : c.vlPrecoDistribuidor)),
+                                                               : c.vlPrecoInicial)),
                                                 ValorProduto = c.vlPrecoInicial,
                                                 Pontos = c.qtPontos,
                                                 Desconto = 0,
@@ -650,18 +652,18 @@ namespace Ecommerce.Controllers
                                          && u.idStatus == true
                                          && (u.idSugestaoAtivacao == false)
                                          && (u.dtInicioEspecial <= hoje && u.dtTerminoEspecial >= hoje)
-                                         orderby u.dtInicioMaisVendidos descending
+                                         orderby u.dtInicioEspecial descending
                                          select new ProdutoModel()
                                          {
                                              Codigo = u.cdProduto,
                                              Nome = u.nmProduto,
                                              Imagem = u.dsImagem,
                                              Linha = u.tb_LinhaProduto.dsLinhaProduto,
-                                             ValorRM = (carrinho.cdTipoCliente == 1
-                                                            ? c.vlPrecoInicial
+                                             ValorRM = (carrinho.cdTipoCliente == 2
+                                                            ? c.vlPrecoDistribuidor
                                                             : (c.vlPrecoInicial == 0
                                                                ? c.vlPrecoDistribuidor
-                                                               : c.vlPrecoDistribuidor)),
+                                                               : c.vlPrecoInicial)),
                                              ValorProduto = c.vlPrecoInicial,                                             
                                              Pontos = c.qtPontos,
                                              Desconto = 0,
@@ -685,7 +687,7 @@ namespace Ecommerce.Controllers
                                  }).ToList();
 
             model.PelvofenManiaAtual = db.tb_Caderno.Where(u => u.cdCaderno == carrinho.cdCaderno).Select(u => u.dsImagem).FirstOrDefault();
-            model.listaPelvofenManiaBanners = db.tb_CadernoImagem.OrderBy(u => u.nrOrdem).Select(u => u.cdCaderno + "/" + u.dsImagem).ToList();
+            model.listaPelvofenManiaBanners = db.tb_CadernoImagem.Where(u => u.cdCaderno == carrinho.cdCaderno).OrderBy(u => u.nrOrdem).Select(u => u.cdCaderno + "/" + u.dsImagem).ToList();
 
             return model;
         }

@@ -66,6 +66,7 @@ namespace Ecommerce.Models
         public List<EnderecoModel> Enderecos { get; set; }
     }
 
+    [Serializable]
     public class EnderecoModel
     {
         public int cdEndereco { get; set; }

@@ -427,6 +427,11 @@ namespace Ecommerce.Models
                 }
                 else if (itemCaderno != null)
                 {
+                    // A new line has the same 50-unit limit.
+                    if (qtItem > 50)
+                    {
+                        throw new Exception(Resources.Language.Msg_QuantidadeMaxima50);
+                    }
                     itensAtendidos = ValidarEstoqueItem(db, itemCaderno.cdProduto ?? itemCaderno.cdKit, qtItem);
                     // A new line is created only if stock can serve at least one unit. In that
                     // case the method adds nothing and returns 0.
@@ -535,7 +540,7 @@ namespace Ecommerce.Models
         {
             try
             {
-                DBContext db = new DBContext();
+                using DBContext db = new DBContext();
                 tb_CarrinhoItem carrinhoItem = db.tb_CarrinhoItem
                                                   .Where(ci =>
                                                          ci.cdCarrinho == carrinho.cdCarrinho &&
@@ -666,8 +671,9 @@ namespace Ecommerce.Models
                     else
                     {
                         // Capped at the stock's qtAcessivel, so a product with no tb_Estoque row,
-                        // or whose only remaining stock is reserved, counts as nothing served.
-                        f.qtAtendido = f.qtSolicitado < estoque.qtAcessivel ? f.qtSolicitado : estoque.qtAcessivel.Value;
+                        // no qtAcessivel, or whose only remaining stock is reserved, counts as
+                        // nothing served.
+                        f.qtAtendido = f.qtSolicitado < (estoque.qtAcessivel ?? 0) ? f.qtSolicitado : (estoque.qtAcessivel ?? 0);
                     }
                     //Calcula Consumo Kit
                     if (f.cdKit != null)
@@ -814,14 +820,15 @@ namespace Ecommerce.Models
             try
             {
                 // A line served less than it asked for is cut down to what was served. Its linked
-                // promotion line is removed too, so that no promotion stays tied to an item that
-                // changed.
+                // promotion line is removed too, from the cart and from this list, so that no
+                // promotion stays tied to an item that changed and no stock is reserved for it.
                 listaCarrinho.Where(p => p.qtdItensAtendidos != p.qtdItensSolicitados || p.qtdItensAtendidos == null).ToList().ForEach(p =>
                 {
                     p.qtdItensSolicitados = p.qtdItensAtendidos.Value;
                     if (p.cdCarrinhoItemPromocao != null)
                     {
                         db.tb_CarrinhoItem.RemoveRange(listaCarrinho.Where(i => i.cdCarrinhoItem == p.cdCarrinhoItemPromocao.Value).ToList());
+                        listaCarrinho.RemoveAll(i => i.cdCarrinhoItem == p.cdCarrinhoItemPromocao.Value);
                     }
                 });
 

@@ -23,7 +23,7 @@ namespace Ecommerce.Tests
             string pasta = Path.Combine(AppFixture.Root, "run", "mail");
             for (int i = 0; i < 50; i++)
             {
-                var achado = Directory.Exists(pasta) ? Directory.GetFiles(pasta).Select(File.ReadAllText).FirstOrDefault(t => t.Contains(texto)) : null;
+                var achado = Directory.Exists(pasta) ? Directory.GetFiles(pasta).OrderByDescending(f => f).Select(File.ReadAllText).FirstOrDefault(t => t.Contains(texto)) : null;
                 if (achado != null)
                 {
                     return achado;
@@ -74,10 +74,15 @@ namespace Ecommerce.Tests
         public void MailFormsReachTheReceiverAndStoreTheNewPassword()
         {
             var b = app.NewBrowser();
+            // The new password is stored only when the link mailed to the account is opened, and hashed.
             Assert.Equal("/Home", Browser.Location(b.Post("/Home/ForgetPassword1", "Email", "buyer@mail.example", "Pass1", "fresh789", "Pass2", "fresh789")));
-            Assert.Equal("fresh789", AppFixture.Sql("ShopC", "select Password from signups where Email = 'buyer@mail.example'"));
-            Assert.Contains("buyer@mail.example", MailWith("Your new password:fresh789"));
+            b.Post("/Home/Login", "Email", "buyer@mail.example", "Pass", "fresh789");
+            Assert.DoesNotContain("Signed in as", b.Page("/Home"));
+            string link = System.Text.RegularExpressions.Regex.Match(MailWith("ForgetPassword1?token=") ?? "", "/Home/ForgetPassword1\\?token=\\S+").Value;
+            Assert.Equal("/Home", Browser.Location(b.Get(link)));
+            Assert.DoesNotContain("fresh789", AppFixture.Sql("ShopC", "select Password from signups where Email = 'buyer@mail.example'"));
             Assert.Equal("/Home", Browser.Location(b.Post("/Home/Login", "Email", "buyer@mail.example", "Pass", "fresh789")));
+            Assert.Contains("Signed in as buyer@mail.example", b.Page("/Home"));
             Assert.Equal("/Home", Browser.Location(b.Post("/Home/Contact", "Email", "fan@mail.example", "Message", "Do you ship abroad?")));
             Assert.Contains("fan@mail.example", MailWith("Do you ship abroad?"));
         }
@@ -86,7 +91,11 @@ namespace Ecommerce.Tests
         public void AdminAddsDeletesRestoresAndEditsProducts()
         {
             var b = app.NewBrowser();
+            Assert.Equal("/Home", Browser.Location(b.Get("/Home1/Users")));
             Assert.Equal("/Home1", Browser.Location(b.Post("/Home/Login", "Email", "admin@mail.example", "Pass", "<admin-password>")));
+            var script = new MultipartFormDataContent { { new StringContent("Script"), "Name" }, { new StringContent("1"), "Price" }, { new StringContent("<%@ Page %>"), "file", "page.aspx" } };
+            Assert.Contains("Only a new .jpg", Browser.Text(b.Send(new HttpRequestMessage(HttpMethod.Post, "/Home1") { Content = script })));
+            Assert.False(File.Exists(Path.Combine(AppFixture.Root, "src", "Content", "files", "page.aspx")));
             string nome = "Lamp " + Guid.NewGuid().ToString("N").Substring(0, 6);
             string arquivo = nome.Replace(" ", "-") + ".png";
             var form = new MultipartFormDataContent();

@@ -68,6 +68,21 @@ namespace Ecommerce.Tests
             Assert.DoesNotContain("Colonias", home);
             Assert.Contains("href=\"/Linha/2/", home);
             Assert.DoesNotContain("Línea Antigua", home);
+
+            // Best sellers take the catalogue's price rule (no initial price: the distributor's),
+            // and specials come newest special first.
+            try
+            {
+                AppFixture.Sql("StoreA", "update tb_CadernoItem set vlPrecoInicial = 0 where cdCadernoItem = 2; update tb_Produto set dtInicioEspecial = '2019-06-01', dtTerminoEspecial = '2099-12-31', dtInicioMaisVendidos = '2019-01-01' where cdProduto = 'P001'");
+                home = app.NewBrowser().Page("/");
+                string maisVendidos = home.Substring(home.IndexOf("<h2>Más vendidos</h2>")), especiais = home.Substring(home.IndexOf("<h2>Especiales</h2>"));
+                Assert.Contains("Gs. 48.000", maisVendidos.Substring(0, maisVendidos.IndexOf("</ul>")));
+                Assert.True(especiais.IndexOf("Crema Facial") < especiais.IndexOf("Shampoo Nutritivo"), "specials order");
+            }
+            finally
+            {
+                AppFixture.Sql("StoreA", "update tb_CadernoItem set vlPrecoInicial = 65000 where cdCadernoItem = 2; update tb_Produto set dtInicioEspecial = NULL, dtTerminoEspecial = NULL, dtInicioMaisVendidos = NULL where cdProduto = 'P001'");
+            }
         }
 
         [Fact]
@@ -106,6 +121,15 @@ namespace Ecommerce.Tests
             Assert.Contains("<strong>Rosa</strong> (" + hoje + "): Muy buena crema", b.Page("/Produto/P003/crema"));
 
             Assert.Contains("Producto no encontrado", b.Page("/Produto/NO-EXISTE/nada"));
+            try
+            {
+                AppFixture.Sql("StoreA", "update tb_Produto set cdCategoria = NULL where cdProduto = 'P004'");
+                Assert.Contains("Perfume Floral", b.Page("/Produto/P004/perfume"));
+            }
+            finally
+            {
+                AppFixture.Sql("StoreA", "update tb_Produto set cdCategoria = 6 where cdProduto = 'P004'");
+            }
         }
 
         [Fact]
@@ -162,6 +186,17 @@ namespace Ecommerce.Tests
             Assert.Equal("/Carrinho", Browser.Location(b.Get("/Login/CadastroConfirmado")));
             Assert.Contains("Ingresar", b.Page("/Login/Sair"));
             Assert.Contains("Ingresar", b.Page("/Login"));
+
+            // The sign-in check is no action of its own: without a password it signs in no one.
+            var sem = app.NewBrowser();
+            sem.Get("/Login/ValidarAcesso?Usuario=cliente@pelvofen.example&isFacebook=true");
+            Assert.DoesNotContain("Hola, Carlos", sem.Page("/"));
+
+            // Another user signing in on the same browser takes neither the session nor the cart.
+            b = Entrar(app, "distribuidor@pelvofen.example", "Distribuidor1");
+            b.Get("/Carrinho/addCarrinhoItem?cdCadernoItem=2&qtItem=1&kitSugestao=false");
+            Assert.Contains("\"Error\":false", Browser.Text(b.Post("/Login/autenticar", "Usuario", "cliente@pelvofen.example", "Senha", "Cliente123")));
+            Assert.Equal("0", Browser.Text(b.Get("/Carrinho/BuscaQuantidadeItensCarrinho")));
         }
 
         [Fact]
@@ -212,6 +247,10 @@ namespace Ecommerce.Tests
             Assert.Contains("ANA SOSA", Browser.Json(b.Post("/Cliente/Salvar", campos)));
             Assert.Equal(cedula.Replace(".", ""), AppFixture.Sql("StoreA", "select nrIdentidade from tb_Cliente where dsEmail = '" + email + "'"));
             Assert.Contains("\"Error\":true", Browser.Text(b.Post("/Cliente/Salvar", campos)));
+            // A registration still without a password is handed on only to who gives its e-mail and cédula.
+            string cliente = AppFixture.Sql("StoreA", "select cdCliente from tb_Cliente where dsEmail = '" + email + "'");
+            Assert.Contains("\"Error\":true", Browser.Text(b.Post("/Cliente/VerificarCadastro", "cdCliente", cliente)));
+            Assert.Contains("\"Error\":false", Browser.Text(b.Post("/Cliente/VerificarCadastro", "cdCliente", cliente, "dsEmail", email, "nrIdentidade", cedula.Replace(".", ""))));
 
             string ativacao = Token(Email(email, "Verifica"), "AtivacaoCadastro");
             Assert.Contains(email, b.Page("/Site/AtivacaoCadastro/" + ativacao));
@@ -273,6 +312,16 @@ namespace Ecommerce.Tests
             Assert.Contains("\"Error\":false", Browser.Text(b.Get("/Carrinho/addCarrinhoItem?cdCadernoItem=1&qtItem=2&kitSugestao=false")));
             Assert.Contains("ajustado en el carrito para: 3", Browser.Json(b.Get("/Carrinho/addCarrinhoItem?cdCadernoItem=3&qtItem=5&kitSugestao=false")));
             Assert.Contains("\"Code\":900", Browser.Text(b.Get("/Carrinho/addCarrinhoItem?cdCadernoItem=4&qtItem=1&kitSugestao=false")));
+            try
+            {
+                // Stock with no accessible quantity serves nothing, as none does.
+                AppFixture.Sql("StoreA", "update tb_Estoque set qtAcessivel = NULL where cdProduto = 'P004'");
+                Assert.Contains("\"Code\":900", Browser.Text(b.Get("/Carrinho/addCarrinhoItem?cdCadernoItem=4&qtItem=1&kitSugestao=false")));
+            }
+            finally
+            {
+                AppFixture.Sql("StoreA", "update tb_Estoque set qtAcessivel = 0 where cdProduto = 'P004'");
+            }
 
             string resumo = Browser.Json(b.Get("/Carrinho/getCarrinhoResumo"));
             Assert.Contains("\"qtTotalProdutos\":5", resumo);
@@ -359,6 +408,11 @@ namespace Ecommerce.Tests
             Assert.Contains("\"Error\":false", Browser.Text(b.Send(pedido)));
             Assert.Equal("Comprovante_1.png", AppFixture.Sql("StoreA", "select dsComprovantePagamento from tb_PedidoPagamento where cdPedido = 1"));
             Assert.True(File.Exists(Path.Combine(AppFixture.Root, "src", "App_Data", "Upload", "ComprovantePagamentos", "Comprovante_1.png")));
+
+            // Another client's order does not take the receipt.
+            var outra = new MultipartFormDataContent { { new StringContent("1"), "cdPedido" }, { new ByteArrayContent(File.ReadAllBytes(Path.Combine(AppFixture.Root, "src", "Content", "IMG", "icone-carrinho.png"))), "arquivo", "outro.jpg" } };
+            Assert.Contains("Pedido não encontrado.", Browser.Json(Entrar(app, "distribuidor@pelvofen.example", "Distribuidor1").Send(new HttpRequestMessage(HttpMethod.Post, "/Pedido/SalvarComprovantePagamento") { Content = outra })));
+            Assert.Equal("Comprovante_1.png", AppFixture.Sql("StoreA", "select dsComprovantePagamento from tb_PedidoPagamento where cdPedido = 1"));
         }
     }
 }

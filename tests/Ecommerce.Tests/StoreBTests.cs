@@ -89,6 +89,7 @@ namespace Ecommerce.Tests
             Assert.Equal(HttpStatusCode.OK, envio.StatusCode);
             Assert.Contains("Please correct", Browser.Text(envio));
             b.Post("/Checkout/ShippingInfo", Envio);
+            Assert.Equal("/Checkout/BillingInfo", Browser.Location(b.Get("/Checkout/ConfirmOrder")));
             var cobranca = b.Post("/Checkout/BillingInfo", Cobranca("1234"));
             Assert.Equal(HttpStatusCode.OK, cobranca.StatusCode);
             Assert.Contains("The card number has 16 digits.", Browser.Text(cobranca));
@@ -102,6 +103,7 @@ namespace Ecommerce.Tests
             var cadastro = b.Post("/Signup", "FirstName", "Sam", "LastName", "Lee", "Email", email, "Password", "Secret123",
                 "Address1", "9 Elm Street", "City", "Austin", "State", "TX", "ZIPCode", "73301");
             Assert.Equal("/Login/Index", Browser.Location(cadastro));
+            Assert.DoesNotContain("Secret123", AppFixture.Sql("StoreB", "select Password from User where EmailAddress = '" + email + "'"));
             Assert.Contains("incorrect", Browser.Text(b.Post("/Login/Index", "EmailAddress", email, "Password", "wrong-one")));
             Assert.Equal("/Account", Browser.Location(b.Post("/Login/Index", "EmailAddress", email, "Password", "Secret123")));
             Assert.Contains("9 Elm Street", b.Page("/Account"));
@@ -111,6 +113,32 @@ namespace Ecommerce.Tests
                 "NewEmailAddress", "other@example.com", "ConfirmNewEmailAddress", "different@example.com"));
             Assert.Contains("No changes were made!", recusado);
             Assert.Equal(antes, AppFixture.Sql("StoreB", "select EmailAddress || Password from User where EmailAddress = '" + email + "'"));
+
+            string usuario = AppFixture.Sql("StoreB", "select UserId from User where EmailAddress = '" + email + "'");
+            Assert.Equal("/Account", Browser.Location(b.Post("/Account/UpdateLogin", "UserId", usuario, "NewPassword", "Changed456", "ConfirmNewPassword", "Changed456")));
+            Assert.DoesNotContain("Changed456", AppFixture.Sql("StoreB", "select Password from User where EmailAddress = '" + email + "'"));
+            Assert.Equal("/Account", Browser.Location(app.NewBrowser().Post("/Login/Index", "EmailAddress", email, "Password", "Changed456")));
+
+            // A session that expired while the sign-in cookie is still valid asks for the sign-in again.
+            var semSessao = app.NewBrowser();
+            foreach (Cookie c in b.Cookies.GetCookies(new Uri(app.BaseUrl)))
+            {
+                if (c.Name != "ASP.NET_SessionId")
+                {
+                    semSessao.Cookies.Add(c);
+                }
+            }
+            Assert.Equal("/Login/Index", Browser.Location(semSessao.Get("/Account")));
+
+            // The saved cart follows a line lowered to zero and a removed line, and so does the badge.
+            string carrinhoSalvo = "select count(*) from CartProduct p join Cart c on c.CartId = p.CartId join User u on u.CustomerId = c.CustomerId where c.IsCurrent = 1 and u.EmailAddress = '" + email + "'";
+            b.Get("/Cart/AddToSessionCart?prodID=2");
+            b.Get("/Cart/HandleSessionCartItemAmount?prodID=2&click=Decrease");
+            Assert.Equal("0", AppFixture.Sql("StoreB", carrinhoSalvo));
+            b.Get("/Cart/AddToSessionCart?prodID=3");
+            b.Get("/Cart/RemoveSessionCartItem?prodID=3");
+            Assert.Equal("0", AppFixture.Sql("StoreB", carrinhoSalvo));
+            Assert.Contains("Cart (0)", b.Page("/Cart"));
 
             b.Post("/Account/UpdateShipping", "FirstName", "Sam", "LastName", "Lee", "Address1", "10 Pine Road", "City", "Austin", "State", "TX", "ZIPCode", "73301");
             Assert.Contains("10 Pine Road", b.Page("/Account"));
@@ -123,6 +151,7 @@ namespace Ecommerce.Tests
                 "ShippingAddress1", "10 Pine Road", "ShippingCity", "Austin", "ShippingState", "TX", "ShippingZIPCode", "73301");
             b.Post("/Checkout/BillingInfo", Cobranca("5500000000000004"));
             Assert.Contains("ZV", b.Follow(b.Post("/Checkout/ProcessOrder", Cobranca("5500000000000004"))));
+            Assert.Equal("************0004|", AppFixture.Sql("StoreB", "select CreditCard, CVC from BillingInformation order by BillingId desc limit 1"));
             string compras = b.Page("/Account/Purchases");
             Assert.Contains("Your purchases are listed below", compras);
             Assert.Single(Regex.Matches(compras, "<td>Rain Jacket</td>"));

@@ -22,7 +22,7 @@ namespace Ecommerce.Data.Entities
         public string ZIPCode { get; set; }
         [Required, StringLength(16)]
         public string CreditCard { get; set; }
-        [Required, StringLength(4)]
+        [StringLength(4)]
         public string CVC { get; set; }
         public int ExpMonth { get; set; }
         public int ExpYear { get; set; }

@@ -5,8 +5,11 @@ using System.Data.Entity;
 using System.Linq;
 using System.Net;
 using System.Net.Mail;
+using System.Text;
 using System.Web;
+using System.Web.Helpers;
 using System.Web.Mvc;
+using System.Web.Security;
 
 namespace ecommerce.Controllers
 {
@@ -16,6 +19,17 @@ namespace ecommerce.Controllers
         ecommerce.Models.Database1Entities5 db1 = new Models.Database1Entities5();
         public bool flag;
         int count;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+                db1.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
          public ActionResult Index()
         {
             
@@ -96,10 +110,10 @@ namespace ecommerce.Controllers
                 mm.Subject = subject;
 
                 mm.IsBodyHtml = false;
-                SmtpClient smtp = new SmtpClient();
+                using SmtpClient smtp = new SmtpClient();
                 smtp.Host = ConfigurationManager.AppSettings["ShopSmtpHost"];
                 smtp.EnableSsl = bool.Parse(ConfigurationManager.AppSettings["ShopSmtpSsl"]);
-                NetworkCredential NetworkCred = new NetworkCredential("shop.owner@mail.example", "<smtp-password>");
+                NetworkCredential NetworkCred = new NetworkCredential(ConfigurationManager.AppSettings["ShopSmtpUser"], ConfigurationManager.AppSettings["ShopSmtpPassword"]);
                 smtp.UseDefaultCredentials = false;
                 smtp.Credentials = NetworkCred;
                 smtp.Port = int.Parse(ConfigurationManager.AppSettings["ShopSmtpPort"]);
@@ -118,7 +132,7 @@ namespace ecommerce.Controllers
                 ecommerce.Models.signup users = new ecommerce.Models.signup()
                 {
                     Email = email,
-                    Password = pass,
+                    Password = Crypto.HashPassword(pass),
                 };
                 db.signups.Add(users);
                 db.SaveChanges();
@@ -136,6 +150,7 @@ namespace ecommerce.Controllers
             string pass2 = Request["pass2"].ToString();
             if (ModelState.IsValid && signup.Password == pass2)
             {
+                signup.Password = Crypto.HashPassword(signup.Password);
                 db.signups.Add(signup);
                 db.SaveChanges();
                 flag = true;
@@ -154,11 +169,11 @@ namespace ecommerce.Controllers
         {
             string email = Request["Email"].ToString();
             string pass = Request["Pass"].ToString();
-            Models.signup users = db.signups.Where(a => a.Email.Equals(email) && a.Password.Equals(pass)).FirstOrDefault();
+            Models.signup users = db.signups.Where(a => a.Email.Equals(email)).ToList().Where(a => Crypto.VerifyHashedPassword(a.Password, pass)).FirstOrDefault();
             if (users != null)
             {
 
-                if (users.Email.ToString() == "admin@mail.example" && users.Password.ToString() == "<admin-password>")
+                if (users.Email.ToString() == ConfigurationManager.AppSettings["ShopAdminEmail"] && pass == ConfigurationManager.AppSettings["ShopAdminPassword"])
                 {
                     Session["Email"] = users.Email.ToString();
                     Session["Password"] = users.Password.ToString();
@@ -211,7 +226,12 @@ namespace ecommerce.Controllers
             Session["Email"] = null;
             Session["Password"] = null;
             Session["User"] = null;
-            Session["Add"] = null;
+            Session["Add1"] = null;
+            Session["Add2"] = null;
+            Session["Add3"] = null;
+            Session["Add4"] = null;
+            Session["Add5"] = null;
+            Session["Add6"] = null;
             return RedirectToAction("Index");
         }
         public ActionResult Register()
@@ -236,9 +256,8 @@ namespace ecommerce.Controllers
             if((Convert.ToInt32(Session["Add1"])==id))
             {
                 Session["Add1"] = "100";
-                return RedirectToAction("Checkout", "Home");
             }
-             else if ((Convert.ToInt32(Session["Add2"])==id))
+            if ((Convert.ToInt32(Session["Add2"])==id))
             {
                 Session["Add2"] = "100";
             }
@@ -281,32 +300,52 @@ namespace ecommerce.Controllers
             string subject = "Recover account";
             string pass1=Request["Pass1"].ToString();
             string pass2=Request["Pass2"].ToString();
-            string message = "Your new password:" + pass1;
+            var row = db.signups.Where(u => u.Email == to).FirstOrDefault();
+            if (pass1 != pass2 || row == null)
+            {
+                return RedirectToAction("ForgetPassword");
+            }
+            // The new password takes effect only through the link mailed to the account's own
+            // address; the link holds the current password's hash, so it works once.
+            string token = HttpServerUtility.UrlTokenEncode(MachineKey.Protect(Encoding.UTF8.GetBytes(row.Id + "\n" + row.Password + "\n" + Crypto.HashPassword(pass1)), "ForgetPassword"));
+            string message = "Open this link to set your new password: " + Request.Url.GetLeftPart(UriPartial.Authority) + Url.Action("ForgetPassword1", "Home", new { token = token });
             using (MailMessage mm = new MailMessage(from, to))
             {
                 mm.Subject = subject;
                 mm.Body =message;
 
                 mm.IsBodyHtml = false;
-                SmtpClient smtp = new SmtpClient();
+                using SmtpClient smtp = new SmtpClient();
                 smtp.Host = ConfigurationManager.AppSettings["ShopSmtpHost"];
                 smtp.EnableSsl = bool.Parse(ConfigurationManager.AppSettings["ShopSmtpSsl"]);
-                NetworkCredential NetworkCred = new NetworkCredential("shop.owner@mail.example", "<smtp-password>");
+                NetworkCredential NetworkCred = new NetworkCredential(ConfigurationManager.AppSettings["ShopSmtpUser"], ConfigurationManager.AppSettings["ShopSmtpPassword"]);
                 smtp.UseDefaultCredentials = false;
                 smtp.Credentials = NetworkCred;
                 smtp.Port = int.Parse(ConfigurationManager.AppSettings["ShopSmtpPort"]);
                 smtp.Send(mm);
-                var row = db.signups.Where(u => u.Email == to).FirstOrDefault();
-                if (row != null)
-                {
-                    row.Password = pass1;
-                    db.Entry(row).State = EntityState.Modified;
-                    db.SaveChanges();
-
-                }
                 return RedirectToAction("Index");
                 
             }
+        }
+
+        /// <summary>
+        /// The link of the recovery mail: stores the new password it carries while the account
+        /// still has the password it was requested with.
+        /// </summary>
+        [HttpGet]
+        public ActionResult ForgetPassword1(string token)
+        {
+            string[] parts = Encoding.UTF8.GetString(MachineKey.Unprotect(HttpServerUtility.UrlTokenDecode(token), "ForgetPassword")).Split('\n');
+            int id = int.Parse(parts[0]);
+            string currentPassword = parts[1];
+            var row = db.signups.Where(u => u.Id == id && u.Password == currentPassword).FirstOrDefault();
+            if (row != null)
+            {
+                row.Password = parts[2];
+                db.Entry(row).State = EntityState.Modified;
+                db.SaveChanges();
+            }
+            return RedirectToAction("Index");
         }
     }
 }

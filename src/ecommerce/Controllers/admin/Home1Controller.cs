@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Data.Entity;
 using System.IO;
@@ -15,6 +16,32 @@ namespace ecommerce.Controllers.admin
         Database1Entities3 db = new Database1Entities3();
         Database1Entities5 db1 = new Database1Entities5();
         Database1Entities6 db2 = new Database1Entities6();
+
+        /// <summary>Pictures an upload may be; it goes into a folder the site serves.</summary>
+        static readonly string[] PictureExtensions = { ".jpg", ".jpeg", ".png", ".gif" };
+
+        /// <summary>
+        /// Only the administrator that HomeController.Login signed in (no shopper session) reaches
+        /// these pages; anyone else goes to the shop's home.
+        /// </summary>
+        protected override void OnAuthorization(AuthorizationContext filterContext)
+        {
+            if (Session["User"] != null || (Session["Email"] as string) != ConfigurationManager.AppSettings["ShopAdminEmail"])
+            {
+                filterContext.Result = new RedirectResult("~/Home");
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+                db1.Dispose();
+                db2.Dispose();
+            }
+            base.Dispose(disposing);
+        }
 
         public ActionResult Index()
         {
@@ -35,7 +62,7 @@ namespace ecommerce.Controllers.admin
         [HttpPost]
         public ActionResult Index(HttpPostedFileBase file)
         {
-            Database1Entities5 db1 = new Database1Entities5();
+            using Database1Entities5 db1 = new Database1Entities5();
           
             string fileName = Request["Name"].ToString();
             string price = Request["Price"].ToString();
@@ -48,6 +75,10 @@ namespace ecommerce.Controllers.admin
                     try
                     {
                         string path = System.IO.Path.Combine(Server.MapPath("~/Content/files/"), System.IO.Path.GetFileName(file.FileName));
+                        if (!PictureExtensions.Contains(System.IO.Path.GetExtension(path).ToLowerInvariant()) || System.IO.File.Exists(path))
+                        {
+                            throw new Exception("Only a new .jpg, .jpeg, .png or .gif picture can be uploaded.");
+                        }
                         file.SaveAs(path);
                         ViewBag.Message = "File uploaded successfully";
                         Product product = new Product();
@@ -148,9 +179,10 @@ namespace ecommerce.Controllers.admin
     
 
 
+        [HttpPost]
         public ActionResult IndexForElectro(HttpPostedFileBase file)
         {
-            Database1Entities6 db3 = new Database1Entities6();
+            using Database1Entities6 db3 = new Database1Entities6();
             string fileName = Request["Name"].ToString();
             string price = Request["Price"].ToString();
             string color = Request["Color"].ToString();
@@ -164,8 +196,12 @@ namespace ecommerce.Controllers.admin
                     try
                     {
                         string path = System.IO.Path.Combine(Server.MapPath("~/Content/files/"), System.IO.Path.GetFileName(file.FileName));
+                        if (!PictureExtensions.Contains(System.IO.Path.GetExtension(path).ToLowerInvariant()) || System.IO.File.Exists(path))
+                        {
+                            throw new Exception("Only a new .jpg, .jpeg, .png or .gif picture can be uploaded.");
+                        }
                         file.SaveAs(path);
-                        ViewBag.Message = "File uploaded successfully";
+                        TempData["Message"] = "File uploaded successfully";
                         Electro electro = new Electro();
                         electro.Name = fileName;
                         electro.Price = price;
@@ -183,12 +219,12 @@ namespace ecommerce.Controllers.admin
                     }
                     catch (Exception ex)
                     {
-                        ViewBag.Message = "ERROR:" + ex.Message.ToString();
+                        TempData["Message"] = "ERROR:" + ex.Message.ToString();
                     }
                 }
                 else
                 {
-                    ViewBag.Message = "You have not specified a file.";
+                    TempData["Message"] = "You have not specified a file.";
                 }
             }
             else
