@@ -256,7 +256,7 @@ namespace Ecommerce.Controllers
                         if (cliente.cdTipoCliente == 1)
                         {
                             var patrocinador = db.tb_Cliente.Where(u => u.cdCliente == cliente.cdPatrocinador).FirstOrDefault();
-                            var patrocinadorLogin = db.tb_Usuario.Where(u => u.cdCliente == patrocinador.cdCliente).Select(u => u.dsUsuario).FirstOrDefault();
+                            var patrocinadorLogin = db.tb_Usuario.Where(u => u.cdCliente == cliente.cdPatrocinador).Select(u => u.dsUsuario).FirstOrDefault();
 
                             EmailService service = new EmailService();
                             service.BemVindoClienteFeliz(cliente, patrocinador, user, patrocinadorLogin, Settings.getNmServidor);

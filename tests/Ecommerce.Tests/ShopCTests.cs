@@ -93,12 +93,16 @@ namespace Ecommerce.Tests
             var b = app.NewBrowser();
             Assert.Equal("/Home", Browser.Location(b.Get("/Home1/Users")));
             Assert.Equal("/Home1", Browser.Location(b.Post("/Home/Login", "Email", "admin@mail.example", "Pass", "<admin-password>")));
-            var script = new MultipartFormDataContent { { new StringContent("Script"), "Name" }, { new StringContent("1"), "Price" }, { new StringContent("<%@ Page %>"), "file", "page.aspx" } };
+            string token = System.Text.RegularExpressions.Regex.Match(b.Page("/Home1"), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+            Assert.NotEqual(HttpStatusCode.Redirect, b.Post("/Home1/Edit", "Id", "1", "Name", "Denim Shirt", "Price", "1", "Image", "shirt.png").StatusCode);
+            Assert.Equal("35", AppFixture.Sql("ShopC", "select Price from Products where Id = 1"));
+            var script = new MultipartFormDataContent { { new StringContent(token), "__RequestVerificationToken" }, { new StringContent("Script"), "Name" }, { new StringContent("1"), "Price" }, { new StringContent("<%@ Page %>"), "file", "page.aspx" } };
             Assert.Contains("Only a new .jpg", Browser.Text(b.Send(new HttpRequestMessage(HttpMethod.Post, "/Home1") { Content = script })));
             Assert.False(File.Exists(Path.Combine(AppFixture.Root, "src", "Content", "files", "page.aspx")));
             string nome = "Lamp " + Guid.NewGuid().ToString("N").Substring(0, 6);
             string arquivo = nome.Replace(" ", "-") + ".png";
             var form = new MultipartFormDataContent();
+            form.Add(new StringContent(token), "__RequestVerificationToken");
             form.Add(new StringContent(nome), "Name");
             form.Add(new StringContent("25"), "Price");
             form.Add(new ByteArrayContent(File.ReadAllBytes(Path.Combine(AppFixture.Root, "src", "Content", "IMG", "icone-carrinho.png"))), "file", arquivo);
@@ -107,16 +111,16 @@ namespace Ecommerce.Tests
             string id = AppFixture.Sql("ShopC", "select Id from Products where Name = '" + nome + "' and Image = '" + arquivo + "' and IsDeleted = 'No'");
             Assert.NotEqual("", id);
 
-            b.Post("/Home1/Delete/" + id);
+            b.Post("/Home1/Delete/" + id, "__RequestVerificationToken", token);
             Assert.Contains(nome, b.Page("/Home1/Delstock"));
-            var deNovo = new MultipartFormDataContent { { new StringContent(nome), "Name" }, { new StringContent("25"), "Price" } };
+            var deNovo = new MultipartFormDataContent { { new StringContent(token), "__RequestVerificationToken" }, { new StringContent(nome), "Name" }, { new StringContent("25"), "Price" } };
             b.Send(new HttpRequestMessage(HttpMethod.Post, "/Home1") { Content = deNovo });
             Assert.Equal("No", AppFixture.Sql("ShopC", "select IsDeleted from Products where Id = " + id));
 
-            b.Post("/Home1/Edit", "Id", id, "Name", nome, "Price", "30", "Image", arquivo);
+            b.Post("/Home1/Edit", "__RequestVerificationToken", token, "Id", id, "Name", nome, "Price", "30", "Image", arquivo);
             Assert.Contains(nome + " $30", b.Page("/Home1/Display"));
             Assert.Contains("admin@mail.example", b.Page("/Home1/Users"));
-            b.Post("/Home1/EditForElectro", "Id", "1", "Name", "Headphones", "Price", "49", "Color", "Red", "Quality", "High", "Image", "headphones.png");
+            b.Post("/Home1/EditForElectro", "__RequestVerificationToken", token, "Id", "1", "Name", "Headphones", "Price", "49", "Color", "Red", "Quality", "High", "Image", "headphones.png");
             Assert.Contains("Headphones $49 Red", b.Page("/Home1/DisplayForElectro"));
             Assert.Equal(HttpStatusCode.NotFound, b.Get("/Home1/Edit/999").StatusCode);
         }

@@ -60,6 +60,7 @@ namespace ecommerce.Controllers.admin
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Index(HttpPostedFileBase file)
         {
             using Database1Entities5 db1 = new Database1Entities5();
@@ -133,6 +134,7 @@ namespace ecommerce.Controllers.admin
         }
 
         [HttpPost, ActionName("Delete")]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteConfirmed(int id)
         {
 
@@ -153,6 +155,7 @@ namespace ecommerce.Controllers.admin
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Edit(Product pro)
         {
             pro.IsDeleted = "No";
@@ -180,6 +183,7 @@ namespace ecommerce.Controllers.admin
 
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult IndexForElectro(HttpPostedFileBase file)
         {
             using Database1Entities6 db3 = new Database1Entities6();
@@ -252,6 +256,7 @@ namespace ecommerce.Controllers.admin
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EditForElectro(Electro pro)
         {
             pro.IsDeleted = "No";
@@ -271,6 +276,7 @@ namespace ecommerce.Controllers.admin
         }
 
         [HttpPost, ActionName("DeleteForElectro")]
+        [ValidateAntiForgeryToken]
         public ActionResult DeleteConfirmedForElectro(int id)
         {
             ecommerce.Models.Electro pro = db2.Electroes.Find(id);
