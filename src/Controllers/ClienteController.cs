@@ -549,12 +549,14 @@ namespace Ecommerce.Controllers
             try
             {
                 var hoje = Settings.DateTimeNow;
+                // The cédula is compared as Salvar stores it, without dots and dashes.
+                string nrIdentidade = model.nrIdentidade?.Remove(".-");
 
                 var token = (from c in db.tb_Cliente
                              join u in db.tb_Usuario on c.cdCliente equals u.cdCliente
                              select new { c, u }).Where(u => u.u.cdCliente == model.cdCliente && u.u.dsSenha == ""
                                  && !string.IsNullOrEmpty(model.dsEmail) && u.c.dsEmail == model.dsEmail
-                                 && !string.IsNullOrEmpty(model.nrIdentidade) && u.c.nrIdentidade == model.nrIdentidade).Select(u => new LoginSRMModel
+                                 && !string.IsNullOrEmpty(nrIdentidade) && u.c.nrIdentidade == nrIdentidade).Select(u => new LoginSRMModel
                              {
                                  userID = u.u.UserID,
                                  dtExpiracao = hoje

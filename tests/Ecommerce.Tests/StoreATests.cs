@@ -250,7 +250,7 @@ namespace Ecommerce.Tests
             // A registration still without a password is handed on only to who gives its e-mail and cédula.
             string cliente = AppFixture.Sql("StoreA", "select cdCliente from tb_Cliente where dsEmail = '" + email + "'");
             Assert.Contains("\"Error\":true", Browser.Text(b.Post("/Cliente/VerificarCadastro", "cdCliente", cliente)));
-            Assert.Contains("\"Error\":false", Browser.Text(b.Post("/Cliente/VerificarCadastro", "cdCliente", cliente, "dsEmail", email, "nrIdentidade", cedula.Replace(".", ""))));
+            Assert.Contains("\"Error\":false", Browser.Text(b.Post("/Cliente/VerificarCadastro", "cdCliente", cliente, "dsEmail", email, "nrIdentidade", cedula)));
 
             string ativacao = Token(Email(email, "Verifica"), "AtivacaoCadastro");
             Assert.Contains(email, b.Page("/Site/AtivacaoCadastro/" + ativacao));
