@@ -20,6 +20,15 @@ namespace ecommerce.Controllers.admin
         /// <summary>Pictures an upload may be; it goes into a folder the site serves.</summary>
         static readonly string[] PictureExtensions = { ".jpg", ".jpeg", ".png", ".gif" };
 
+        /// <summary>Refuses an upload that is no picture or would overwrite a file.</summary>
+        static void CheckNewPicture(string path)
+        {
+            if (!PictureExtensions.Contains(System.IO.Path.GetExtension(path).ToLowerInvariant()) || System.IO.File.Exists(path))
+            {
+                throw new Exception("Only a new .jpg, .jpeg, .png or .gif picture can be uploaded.");
+            }
+        }
+
         /// <summary>
         /// Only the administrator that HomeController.Login signed in (no shopper session) reaches
         /// these pages; anyone else goes to the shop's home.
@@ -76,10 +85,7 @@ namespace ecommerce.Controllers.admin
                     try
                     {
                         string path = System.IO.Path.Combine(Server.MapPath("~/Content/files/"), System.IO.Path.GetFileName(file.FileName));
-                        if (!PictureExtensions.Contains(System.IO.Path.GetExtension(path).ToLowerInvariant()) || System.IO.File.Exists(path))
-                        {
-                            throw new Exception("Only a new .jpg, .jpeg, .png or .gif picture can be uploaded.");
-                        }
+                        CheckNewPicture(path);
                         file.SaveAs(path);
                         ViewBag.Message = "File uploaded successfully";
                         Product product = new Product();
@@ -200,10 +206,7 @@ namespace ecommerce.Controllers.admin
                     try
                     {
                         string path = System.IO.Path.Combine(Server.MapPath("~/Content/files/"), System.IO.Path.GetFileName(file.FileName));
-                        if (!PictureExtensions.Contains(System.IO.Path.GetExtension(path).ToLowerInvariant()) || System.IO.File.Exists(path))
-                        {
-                            throw new Exception("Only a new .jpg, .jpeg, .png or .gif picture can be uploaded.");
-                        }
+                        CheckNewPicture(path);
                         file.SaveAs(path);
                         TempData["Message"] = "File uploaded successfully";
                         Electro electro = new Electro();
