@@ -97,7 +97,6 @@ namespace Ecommerce.Controllers
         [Authorize]
         public ActionResult UpdateShipping(UpdateShipping request)
         {
-            Session["loggedIn"] = Session["loggedIn"];
             if (!ModelState.IsValid)
             {
                 ViewBag.Failed = true;
@@ -108,22 +107,9 @@ namespace Ecommerce.Controllers
             {
                 using (var db = new MileraCommerceDbContext())
                 {
-                    var customerId2 = (int)Session["loggedIn"];
-                    var account = new UpdateShipping
-                    {
-                        CustomerId = customerId2,
-                        Address1 = request.Address1,
-                        Address2 = request.Address2,
-                        City = request.City,
-                        State = request.State,
-                        ZIPCode = request.ZIPCode,
-                        FirstName = request.FirstName,
-                        LastName = request.LastName
-                    };
+                    var customerId = (int)Session["loggedIn"];
 
-                    
-
-                    var customers = db.Customers.Where(c => c.CustomerId == customerId2).ToList();
+                    var customers = db.Customers.Where(c => c.CustomerId == customerId).ToList();
                     foreach (var customer in customers)
                     {
                         customer.Address1 = request.Address1;
@@ -133,7 +119,7 @@ namespace Ecommerce.Controllers
                         customer.ZIPCode = request.ZIPCode;
                     }
                     db.SaveChanges();
-                    var users = db.Users.Where(u => u.CustomerId == customerId2).ToList();
+                    var users = db.Users.Where(u => u.CustomerId == customerId).ToList();
                     foreach (var user in users)
                     {
                         user.FirstName = request.FirstName;
@@ -178,7 +164,6 @@ namespace Ecommerce.Controllers
         [Authorize]
         public ActionResult UpdateLogin(UpdateLogin request)
         {
-            Session["loggedIn"] = Session["loggedIn"];
             ViewBag.Message = null;
             if (request.NewPassword == null)
             {
@@ -194,9 +179,9 @@ namespace Ecommerce.Controllers
             {
                 using (var db = new MileraCommerceDbContext())
                 {
-                    var customerId2 = (int)Session["loggedIn"];
+                    var customerId = (int)Session["loggedIn"];
                     var userId = request.UserId;
-                    var users = db.Users.Where(u => u.UserId == userId && u.CustomerId == customerId2).ToList();
+                    var users = db.Users.Where(u => u.UserId == userId && u.CustomerId == customerId).ToList();
                     bool changesMade = false;
 
 
@@ -219,12 +204,12 @@ namespace Ecommerce.Controllers
                         changesMade = true;
 
                     }
-                    if (changesMade == true)
+                    if (changesMade)
                     {
 
                         db.SaveChanges();
-                        users = db.Users.Where(u => u.CustomerId == customerId2).ToList();
-                        var customers = db.Customers.Where(c => c.CustomerId == customerId2).ToList();
+                        users = db.Users.Where(u => u.CustomerId == customerId).ToList();
+                        var customers = db.Customers.Where(c => c.CustomerId == customerId).ToList();
                         AccountViewModel model = new AccountViewModel();
                         foreach (var user in users)
                         {
@@ -276,11 +261,11 @@ namespace Ecommerce.Controllers
                     var purchased = from cp in db.CartProducts
                                     where cp.CartId == cart.CartId
                                     select cp;
-                    foreach (var cart2 in purchased)
+                    foreach (var cartProduct in purchased)
                     {
                         //pulls name from product table
                         var productList = from p in products
-                                          where p.ProductId == cart2.ProductId
+                                          where p.ProductId == cartProduct.ProductId
                                           select p;
 
                         foreach (var product in productList)
@@ -289,7 +274,7 @@ namespace Ecommerce.Controllers
                              {
                                  productId = product.ProductId,
                                  cartId = cart.CartId,
-                                 quantity = cart2.Quantity,
+                                 quantity = cartProduct.Quantity,
                                  name = product.Name,
                                  price = product.CurrentPrice,
                                  imagePath = product.ImagePath,

@@ -25,7 +25,7 @@ namespace Ecommerce.Controllers
 
                 // The join keeps only session items whose ProductId exists in Products, so an item
                 // with no matching product is left out of the view but stays in the session cart.
-                IEnumerable<CartViewModel> CartView = sessionCart.Join(dbProduct,
+                IEnumerable<CartViewModel> cartView = sessionCart.Join(dbProduct,
                                                                 c => c.ProductId,
                                                                 p => p.ProductId,
                                                                 (c, p) => new CartViewModel
@@ -43,7 +43,7 @@ namespace Ecommerce.Controllers
                 // by the cart actions shows on one rendering of the page only.
                 ViewBag.CartWasUpdated = Session["cartWasUpdated"];
                 Session["cartWasUpdated"] = "";
-                return View("Index", CartView);
+                return View("Index", cartView);
             }
         }
 
@@ -52,9 +52,6 @@ namespace Ecommerce.Controllers
             using (var db = new MileraCommerceDbContext())
             {
                 List<CartProduct> sessionCart = (List<CartProduct>)Session["cart"];
-                CartProduct cp = new CartProduct();
-
-                List<Product> dbProduct = db.Products.ToList();
 
                 if (click.Equals("Increase"))
                 {
@@ -134,8 +131,6 @@ namespace Ecommerce.Controllers
 
                 CartProduct cp = new CartProduct();
 
-                List<Product> dbProduct = db.Products.ToList();
-
                 List<CartProduct> sessionCart = (List<CartProduct>)Session["cart"];
 
                 // Each product appears at most once in the cart, and adding it again raises the
@@ -200,9 +195,9 @@ namespace Ecommerce.Controllers
                 // last one enumerated.
                 if (dbCart.FirstOrDefault() != null)
                 {
-                    foreach (Cart carts in dbCart)
+                    foreach (Cart cart in dbCart)
                     {
-                        cartId = carts.CartId;
+                        cartId = cart.CartId;
                     }
                 }
                 else
@@ -313,9 +308,9 @@ namespace Ecommerce.Controllers
                     {
                         // When more than one current cart matches, the last one enumerated is
                         // used.
-                        foreach (Cart carts in dbCart)
+                        foreach (Cart cart in dbCart)
                         {
-                            cartId = carts.CartId;
+                            cartId = cart.CartId;
                         }
                     }
                     else 

@@ -33,20 +33,20 @@ namespace Ecommerce.Controllers
             List<CartProduct> sessionCart = (List<CartProduct>)Session["cart"];
             using (var db = new MileraCommerceDbContext())
             {
-                List<Product> sessionProducts = db.Products.ToList();
+                List<Product> products = db.Products.ToList();
                 var cartProductList =
                     from cartProduct in sessionCart
-                    join products in sessionProducts
-                    on cartProduct.ProductId equals products.ProductId
+                    join product in products
+                    on cartProduct.ProductId equals product.ProductId
                     select new CartViewModel()
                     {
                         cartId = cartProduct.CartId,
-                        productId = products.ProductId,
+                        productId = product.ProductId,
                         quantity = cartProduct.Quantity,
-                        name = products.Name,
-                        price = products.CurrentPrice,
-                        imagePath = products.ImagePath,
-                        productURL = products.ProductURL
+                        name = product.Name,
+                        price = product.CurrentPrice,
+                        imagePath = product.ImagePath,
+                        productURL = product.ProductURL
                     };
                 return cartProductList;
 
@@ -64,7 +64,6 @@ namespace Ecommerce.Controllers
             {
                 return RedirectToAction("Index", "Cart");
             }
-            Session["cart"] = Session["cart"];
             if (Session["loggedIn"] != null)
             {
                 return RedirectToAction("ShippingInfo");
@@ -88,11 +87,11 @@ namespace Ecommerce.Controllers
                 using (var db = new MileraCommerceDbContext())
                 {
                     int custID = (int)Session["loggedIn"];
-                    var customer = from c in db.Customers where c.CustomerId == custID select c;
+                    var customers = from c in db.Customers where c.CustomerId == custID select c;
                     ShippingAndBillingViewModel request = new ShippingAndBillingViewModel();
-                    if (customer.FirstOrDefault() != null)
+                    if (customers.FirstOrDefault() != null)
                     {
-                        foreach (var cust in customer)
+                        foreach (var cust in customers)
                         {
                             request.ShippingAddress1 = cust.Address1;
                             request.ShippingAddress2 = cust.Address2;
@@ -101,14 +100,14 @@ namespace Ecommerce.Controllers
                             request.ShippingZIPCode = cust.ZIPCode;
                         }
                     }
-                    var user = from u in db.Users where u.CustomerId == custID select u;
-                    if (user.FirstOrDefault() != null)
+                    var users = from u in db.Users where u.CustomerId == custID select u;
+                    if (users.FirstOrDefault() != null)
                     {
-                        foreach (var use in user)
+                        foreach (var user in users)
                         {
-                            request.ShippingFirstName = use.FirstName;
-                            request.ShippingLastName = use.LastName;
-                            request.CustomerEmail = use.EmailAddress;
+                            request.ShippingFirstName = user.FirstName;
+                            request.ShippingLastName = user.LastName;
+                            request.CustomerEmail = user.EmailAddress;
                         }
                     }
                     return View("ShippingInfo", request);
@@ -264,12 +263,12 @@ namespace Ecommerce.Controllers
             var confirmationCreditCard = "Credit card ending in " + lastFourDigits;
             ViewBag.CCN = confirmationCreditCard;
             var cartSummary = GetCartProducts();
-            var pageDispaly = new ProcessCheckoutViewModel()
+            var pageDisplay = new ProcessCheckoutViewModel()
             {
                 ShippingAndBilling = checkoutInfo,
                 Cart = cartSummary
             };
-            return View("Confirm", pageDispaly);
+            return View("Confirm", pageDisplay);
         }
 
         /// <summary>
@@ -320,7 +319,7 @@ namespace Ecommerce.Controllers
                         FirstName = productOverview.ShippingAndBilling.BillingFirstName,
                         LastName = productOverview.ShippingAndBilling.BillingLastName,
                         Address1 = productOverview.ShippingAndBilling.BillingAddress1,
-                        Address2 = productOverview.ShippingAndBilling.BillingAddress2 ?? null,
+                        Address2 = productOverview.ShippingAndBilling.BillingAddress2,
                         City = productOverview.ShippingAndBilling.BillingCity,
                         State = productOverview.ShippingAndBilling.BillingState,
                         ZIPCode = productOverview.ShippingAndBilling.BillingZIPCode,

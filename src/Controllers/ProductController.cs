@@ -51,11 +51,7 @@ namespace Ecommerce.Controllers
         {
             if(productName.ToLower().Equals("index") || productName.ToLower().Equals("detail"))
             {
-                using (var db = new MileraCommerceDbContext())
-                {
-                    var productList = db.Products.ToList();
-                    return RedirectToAction("Index", "Product");
-                }
+                return RedirectToAction("Index", "Product");
             }
             else
             {
