@@ -71,11 +71,11 @@ namespace Ecommerce.Classes
 
         internal string GetFromResources(string resourceName)
         {
-            using (var obvitixStream = GetType().Assembly.GetManifestResourceStream(resourceName))
+            using (var stream = GetType().Assembly.GetManifestResourceStream(resourceName))
             {
-                using (var obvitixReader = new StreamReader(obvitixStream))
+                using (var reader = new StreamReader(stream))
                 {
-                    return obvitixReader.ReadToEnd();
+                    return reader.ReadToEnd();
                 }
             }
         }

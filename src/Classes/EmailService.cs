@@ -16,7 +16,6 @@ namespace Ecommerce.Classes
 
         public Retorno ConfirmacaoCadastroCliente(tb_Cliente cliente, tb_Usuario usuario, string Servidor)
         {
-            DBContext db = new DBContext();
             Retorno ret = new Retorno();
             try
             {
@@ -46,7 +45,6 @@ namespace Ecommerce.Classes
         //ENVIO DE EMAIL LOGO APOS O CADASTRO
         public Retorno BemVindoClienteFeliz(tb_Cliente cliente, tb_Cliente patrocinador, tb_Usuario usuario, string tenda, string Servidor)
         {
-            DBContext db = new DBContext();
             Retorno ret = new Retorno();
             try
             {
@@ -78,7 +76,6 @@ namespace Ecommerce.Classes
         public Retorno ConfirmacaoPedido(string dsLogin, string nmCliente, int cdPedido, DateTime dtPedido,
                                         int? cdFormaPagamento, bool cdRetirarCentroDist, int cdPedidoStatus, decimal? vlTotalPedido, string Servidor)
         {
-            DBContext db = new DBContext();
             Retorno ret = new Retorno();
             try
             {
@@ -106,7 +103,6 @@ namespace Ecommerce.Classes
 
         public Retorno EnviarEsqueciMinhaSenha(tb_Usuario usuario, string Servidor)
         {
-            DBContext db = new DBContext();
             Retorno ret = new Retorno();
             try
             {
@@ -132,7 +128,6 @@ namespace Ecommerce.Classes
 
         public Retorno EnviarContato(string nome, string email, string telefone, string mensagem, string Servidor)
         {
-            DBContext db = new DBContext();
             Retorno ret = new Retorno();
             try
             {
@@ -215,11 +210,11 @@ namespace Ecommerce.Classes
 
         internal string GetFromResources(string resourceName)
         {
-            using (var obvitixStream = GetType().Assembly.GetManifestResourceStream(resourceName))
+            using (var stream = GetType().Assembly.GetManifestResourceStream(resourceName))
             {
-                using (var obvitixReader = new StreamReader(obvitixStream, System.Text.Encoding.GetEncoding("ISO-8859-1")))
+                using (var reader = new StreamReader(stream, System.Text.Encoding.GetEncoding("ISO-8859-1")))
                 {
-                    return obvitixReader.ReadToEnd();
+                    return reader.ReadToEnd();
                 }
             }
         }

@@ -1,5 +1,6 @@
 using Ecommerce.Data;
 using Ecommerce.Models;
+using Newtonsoft.Json;
 using PelvofenUtil;
 using System;
 using System.Linq;
@@ -82,12 +83,8 @@ namespace Ecommerce.Classes
 
         public Sessao(tb_Cliente cliente)
         {
-            var culture = System.Threading.Thread.CurrentThread.CurrentUICulture.Name;
-
             ID = Guid.NewGuid();
-            Cultura = culture;
-
-            var db = new DBContext();
+            Cultura = System.Threading.Thread.CurrentThread.CurrentUICulture.Name;
 
             if (cliente == null)
             {
@@ -115,7 +112,7 @@ namespace Ecommerce.Classes
 
         public static void Salvar(Sessao objeto, int minutes = 30, bool encript = true)
         {
-            string objetoJson = Crypto.Compress(NinjaSerializer.Serialize(objeto));
+            string objetoJson = Crypto.Compress(JsonConvert.SerializeObject(objeto));
             HttpCookie cookie = new HttpCookie("PelsabexEcommercePY");
             cookie.Expires = DateTime.Now.AddMinutes(minutes);
             cookie.Value = HttpServerUtility.UrlTokenEncode(MachineKey.Protect(Encoding.UTF8.GetBytes(objetoJson)));
@@ -132,7 +129,7 @@ namespace Ecommerce.Classes
                 if (cookie != null)
                 {
                     byte[] conteudo = MachineKey.Unprotect(HttpServerUtility.UrlTokenDecode(cookie.Value));
-                    ssn = NinjaSerializer.Deserialize<Sessao>(Crypto.Decompress(Encoding.UTF8.GetString(conteudo)));
+                    ssn = JsonConvert.DeserializeObject<Sessao>(Crypto.Decompress(Encoding.UTF8.GetString(conteudo)));
                 }
                 else
                 {
@@ -167,8 +164,7 @@ namespace Ecommerce.Classes
 
                 if (!string.IsNullOrEmpty(loginMaster))
                 {
-                    string MasterPasswordHash = password;
-                    usrMaster = db.tb_Usuario.Where(u => u.dsLogin == loginMaster && u.dsSenha == MasterPasswordHash).FirstOrDefault();
+                    usrMaster = db.tb_Usuario.Where(u => u.dsLogin == loginMaster && u.dsSenha == password).FirstOrDefault();
 
                     if (usrMaster != null)//se encontrou login master
                     {
@@ -213,13 +209,13 @@ namespace Ecommerce.Classes
                         throw new Exception("Seu usuário não possui acesso a esta funcionalidade.<br/>Verifique com o administrador do sistema.");
                     }
 
-                    Sessao _objetoSessao = CriarSessaoModel(usr, usrMaster, isMigracaoProposta);
-                    Sessao.Salvar(_objetoSessao, 30, true);
+                    Sessao objetoSessao = CriarSessaoModel(usr, usrMaster, isMigracaoProposta);
+                    Sessao.Salvar(objetoSessao, 30, true);
 
-                    Logger.GravarLogInfo("Usuário autenticado!", _objetoSessao);
+                    Logger.GravarLogInfo("Usuário autenticado!", objetoSessao);
 
                     rt.setSucesso();
-                    rt.Object = _objetoSessao;
+                    rt.Object = objetoSessao;
                 }
                 else
                 {
@@ -262,8 +258,7 @@ namespace Ecommerce.Classes
                     ssnModel = new Sessao(null);
                 }
 
-                var culture = System.Threading.Thread.CurrentThread.CurrentUICulture.Name;
-                ssnModel.Cultura = culture;
+                ssnModel.Cultura = System.Threading.Thread.CurrentThread.CurrentUICulture.Name;
 
                 if (user.cdCliente != null)
                 {

@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using PelvofenUtil;
 using Ecommerce.Classes;
 using Ecommerce.Data;
@@ -273,7 +274,7 @@ namespace Ecommerce.Controllers
 
                 ret.Object = new
                 {
-                    tk = cript.Encrypt(NinjaSerializer.Serialize(frete)),
+                    tk = cript.Encrypt(JsonConvert.SerializeObject(frete)),
                     endereco = frete.cdEndereco,
                     entrega = frete.cdFormaEntrega,
                     vlFrete = frete.vlFrete
@@ -326,7 +327,7 @@ namespace Ecommerce.Controllers
                 CarrinhoModel modelCarrinho = new CarrinhoModel();
                 tb_Carrinho carrinho = modelCarrinho.BuscaCarrinhoSessao(ssn);
                 // O frete volta do token que setFormaEntrega respondeu.
-                var frete = NinjaSerializer.Deserialize<CarrinhoModel.CarrinhoFrete>(new Crypto().Decrypt(model.tokenFrete));
+                var frete = JsonConvert.DeserializeObject<CarrinhoModel.CarrinhoFrete>(new Crypto().Decrypt(model.tokenFrete));
 
                 modelCarrinho.ValidarEstoqueConfirmaCompra(db, carrinho, true, true);
                 var carrinhoItens = db.tb_CarrinhoItem.Where(i => i.cdCarrinho == carrinho.cdCarrinho).ToList();

@@ -6,6 +6,7 @@ using System.Web.Mvc;
 using Ecommerce.Data;
 using System.Data.Entity.Validation;
 using System.Drawing.Imaging;
+using Newtonsoft.Json;
 using PelvofenUtil;
 using Ecommerce.Classes;
 using Ecommerce.Models;
@@ -42,7 +43,7 @@ namespace Ecommerce.Controllers
             string sToken = Request.QueryString["token"];
             if (!string.IsNullOrEmpty(sToken))
             {
-                var token = NinjaSerializer.Deserialize<LoginSRMModel>(new Crypto().Decrypt(sToken));
+                var token = JsonConvert.DeserializeObject<LoginSRMModel>(new Crypto().Decrypt(sToken));
                 if (token.dtExpiracao.AddSeconds(60) >= Settings.DateTimeNow)
                 {
                     cdCliente = db.tb_Usuario.Where(u => u.UserID == token.userID).Select(u => u.cdCliente).FirstOrDefault().Value;
@@ -235,7 +236,7 @@ namespace Ecommerce.Controllers
 
                 List<tb_Usuario> itensUsuario = db.tb_Usuario.Where(u =>
                 u.dsLogin == model.dsEmail &&
-                u.cdCliente != (int?)model.cdCliente
+                u.cdCliente != model.cdCliente
                 ).ToList();
 
                 if(model.cdTipoCliente == 2)
@@ -252,7 +253,7 @@ namespace Ecommerce.Controllers
                     {
                         int totalUsuario = db.tb_Usuario.Where(u =>
                         u.dsUsuario == dsUsuario &&
-                        u.cdCliente != (int?)model.cdCliente
+                        u.cdCliente != model.cdCliente
                         ).ToList().Count();
 
                         if (totalUsuario > 0)
@@ -340,7 +341,6 @@ namespace Ecommerce.Controllers
 
                     foreach (var item in modelEndereco)
                     {
-                        tb_Endereco endereco = new tb_Endereco();
                         var l = Util.BuscaLatitude(item.dsEndereco + ", " + item.nmDepartamento);
                         if(l != null && l.Count > 0)
                         {
@@ -384,7 +384,7 @@ namespace Ecommerce.Controllers
                         throw new Exception(Language.msgCedulaIdentidadeExistente);
                     }
 
-                    bool enviarEmail = cliente.dsEmail != (string)model.dsEmail;
+                    bool enviarEmail = cliente.dsEmail != model.dsEmail;
                     cliente.nrIP = Util.IP();
                     cliente.dtAtualizado = hoje;
                     cliente.nrIdentidade = model.nrIdentidade;
@@ -394,7 +394,7 @@ namespace Ecommerce.Controllers
                     cliente.nrRUC = model.nrRUC = model.nrRUC == "NaN" ? String.Empty : model.nrRUC.Remove(".-");
                     cliente.dtNascimento = model.dtNascimento;
                     cliente.cdSexo = model.cdSexo;
-                    cliente.dsEmail = (string)model.dsEmail.ToLower();
+                    cliente.dsEmail = model.dsEmail.ToLower();
                     cliente.nrFoneCel = model.nrFoneCel = model.nrFoneCel == "NaN" ? String.Empty : model.nrFoneCel.Remove(".-");
                     cliente.nrFoneCom = model.nrFoneCom = model.nrFoneCom == "NaN" ? String.Empty : model.nrFoneCom.Remove(".-");
                     cliente.nrFoneRes = model.nrFoneRes = model.nrFoneRes == "NaN" ? String.Empty : model.nrFoneRes.Remove(".-");
@@ -420,7 +420,6 @@ namespace Ecommerce.Controllers
                         }
                         else
                         {
-                            endereco = new tb_Endereco();
                             item.cdCliente = cliente.cdCliente;
                             item.dtCadastro = hoje;
                             
@@ -564,7 +563,7 @@ namespace Ecommerce.Controllers
 
                 if(token != null)
                 {
-                    var returnTk = new Crypto().Encrypt(NinjaSerializer.Serialize(token));
+                    var returnTk = new Crypto().Encrypt(JsonConvert.SerializeObject(token));
                     retorno.Object = returnTk;
                     retorno.setSucesso();
                 }

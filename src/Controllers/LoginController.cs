@@ -2,6 +2,7 @@ using Ecommerce.Classes;
 using Ecommerce.Data;
 using Ecommerce.Models;
 using Ecommerce.Resources;
+using Newtonsoft.Json;
 using PelvofenUtil;
 using System;
 using System.Linq;
@@ -65,10 +66,9 @@ namespace Ecommerce.Controllers
             try
             {
                 Crypto c = new Crypto();
-                var dsDados = c.Decrypt(id);
-                var dsDado = dsDados.Split('#');
-                var ID =  dsDado[0];
-                var senhaAtual = dsDado[1];
+                var dsDados = c.Decrypt(id).Split('#');
+                var ID = dsDados[0];
+                var senhaAtual = dsDados[1];
                 System.Guid userID = Guid.Parse(ID);
                 tb_Usuario user = db.tb_Usuario.Include("tb_Cliente").Where(u => u.UserID == userID && u.dsSenha == senhaAtual).FirstOrDefault();
                 if (user != null)
@@ -159,12 +159,12 @@ namespace Ecommerce.Controllers
                     if (ssn == null)
                         throw new Exception("Sua sessão expirou!");
                     string hash = Util.EncodePassword(dsSenha);
-                    string NovaSenha = Util.EncodePassword(dsNovaSenha);
+                    string novaSenha = Util.EncodePassword(dsNovaSenha);
 
                     tb_Usuario user = db.tb_Usuario.Where(u => u.UserID == ssn.UserID && u.dsSenha == hash).FirstOrDefault();
                     if (user != null)
                     {
-                        user.dsSenha = NovaSenha;
+                        user.dsSenha = novaSenha;
                         db.SaveChanges();
 
                         ret.setSucesso();
@@ -175,16 +175,16 @@ namespace Ecommerce.Controllers
                 else
                 {
                     Crypto c = new Crypto();
-                    var Descriptografada= c.Decrypt(tokenEsqueciMinhaSenha);
-                    var dsDados = Descriptografada.Split('#');
+                    var descriptografada = c.Decrypt(tokenEsqueciMinhaSenha);
+                    var dsDados = descriptografada.Split('#');
                     var ID = dsDados[0];
                     var senhaAtual = dsDados[1];
-                    System.Guid UserId = Guid.Parse(ID);
-                    tb_Usuario user = db.tb_Usuario.Where(u => u.UserID == UserId && u.dsSenha == senhaAtual).FirstOrDefault();
+                    System.Guid userID = Guid.Parse(ID);
+                    tb_Usuario user = db.tb_Usuario.Where(u => u.UserID == userID && u.dsSenha == senhaAtual).FirstOrDefault();
                     if (user != null)
                     {
-                        string NovaSenha = Util.EncodePassword(dsNovaSenha);
-                        user.dsSenha = NovaSenha;
+                        string novaSenha = Util.EncodePassword(dsNovaSenha);
+                        user.dsSenha = novaSenha;
                         db.SaveChanges();
                         ret.setSucesso();
                     }
@@ -310,7 +310,6 @@ namespace Ecommerce.Controllers
                 ret = ValidarAcesso(null, Usuario, Senha);
                 if (ret != null && !ret.Error)
                 {
-                    Sessao model = ret.Object;
                     if (String.IsNullOrEmpty(returnUrl))
                         ret.URL = Url.Action(nameof(SiteController.Index), "Site");
                     else
@@ -339,13 +338,12 @@ namespace Ecommerce.Controllers
                         String dsRetorno = new StreamReader(stream).ReadToEnd();
                         dsRetorno = Regex.Replace(dsRetorno, @"\\u([\dA-Fa-f]{4})", v => ((char)Convert.ToInt32(v.Groups[1].Value, 16)).ToString());
 
-                        FacebookModel fb = NinjaSerializer.Deserialize<FacebookModel>(dsRetorno);
+                        FacebookModel fb = JsonConvert.DeserializeObject<FacebookModel>(dsRetorno);
 
                         ret = ValidarAcesso(null, fb.email, null, true);
 
                         if (ret != null && !ret.Error)
                         {
-                            Sessao model = ret.Object;
                             if (String.IsNullOrEmpty(returnUrl))
                                 ret.URL = Url.Action(nameof(SiteController.Index), "Site");
                             else
@@ -358,7 +356,6 @@ namespace Ecommerce.Controllers
                 {
                     using (WebResponse response = ex.Response)
                     {
-                        HttpWebResponse httpResponse = (HttpWebResponse)response;                        
                         using (Stream data = response.GetResponseStream())
                         {
                             String text = new StreamReader(data).ReadToEnd();                            
@@ -383,7 +380,7 @@ namespace Ecommerce.Controllers
             try
             {
                 String strToken = Request.QueryString["token"];
-                model = NinjaSerializer.Deserialize<LoginSRMModel>(new Crypto().Decrypt(strToken));
+                model = JsonConvert.DeserializeObject<LoginSRMModel>(new Crypto().Decrypt(strToken));
                 if (model.dtExpiracao.AddSeconds(60) >= Settings.DateTimeNow)
                 {
                     tb_Usuario user = db.tb_Usuario.Where(u => u.UserID == model.userID).FirstOrDefault();

@@ -1,5 +1,6 @@
 using Ecommerce.Classes;
 using Ecommerce.Data;
+using Newtonsoft.Json;
 using PelvofenUtil;
 using System;
 using System.Collections.Generic;
@@ -72,7 +73,7 @@ namespace Ecommerce.Models
 
             if (formaEntrega != null)
             {
-                tokenEntrega = new Crypto().Encrypt(NinjaSerializer.Serialize(formaEntrega));
+                tokenEntrega = new Crypto().Encrypt(JsonConvert.SerializeObject(formaEntrega));
             }
 
             listaFormasEnvio = Enum.GetValues(typeof(Enumeradores.TipoEntrega)).Cast<Enumeradores.TipoEntrega>()

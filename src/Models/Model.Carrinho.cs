@@ -4,6 +4,7 @@ using System.Linq;
 using System.Web;
 using Ecommerce.Data;
 using Ecommerce.Classes;
+using Newtonsoft.Json;
 using PelvofenUtil;
 using System.Data.Entity.Validation;
 using System.Security.Cryptography;
@@ -483,7 +484,7 @@ namespace Ecommerce.Models
                 // The promotion token arrives encrypted and is decrypted and deserialized here
                 // before use. qtAtendida, less the offer's units already in the cart, sets the
                 // limit on how many units of the offer may be added.
-                PromocaoModel.TokenAdicionarPromocao promocao = NinjaSerializer.Deserialize<PromocaoModel.TokenAdicionarPromocao>(new Crypto().Decrypt(tokenPromocao));
+                PromocaoModel.TokenAdicionarPromocao promocao = JsonConvert.DeserializeObject<PromocaoModel.TokenAdicionarPromocao>(new Crypto().Decrypt(tokenPromocao));
                 if (promocao == null)
                 {
                     throw new Exception("Promoção inválida.");

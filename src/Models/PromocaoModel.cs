@@ -7,6 +7,7 @@ using System.Web;
 
 using Ecommerce.Classes;
 using Ecommerce.Data;
+using Newtonsoft.Json;
 using PelvofenUtil;
 
 namespace Ecommerce.Models
@@ -226,7 +227,7 @@ namespace Ecommerce.Models
                         precoDe = item.precoDe ?? precoPor,
                         precoPor = precoPor,
                         qtAtendida = qtRestante,
-                        tokenPromocao = new Crypto().Encrypt(NinjaSerializer.Serialize(token))
+                        tokenPromocao = new Crypto().Encrypt(JsonConvert.SerializeObject(token))
                     });
                 }
             }

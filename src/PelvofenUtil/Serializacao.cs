@@ -4,19 +4,6 @@ using System.Web.Mvc;
 
 namespace PelvofenUtil
 {
-    public static class NinjaSerializer
-    {
-        public static string Serialize(object objeto)
-        {
-            return JsonConvert.SerializeObject(objeto);
-        }
-
-        public static T Deserialize<T>(string json)
-        {
-            return JsonConvert.DeserializeObject<T>(json);
-        }
-    }
-
     /// <summary>
     /// JsonResult serializado pelo Json.NET (datas ISO, sem limite de tamanho e sem laços).
     /// </summary>

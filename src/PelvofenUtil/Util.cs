@@ -1,4 +1,5 @@
 using Ecommerce.Classes;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -127,7 +128,7 @@ namespace PelvofenUtil
                 using (var client = new WebClient())
                 {
                     string json = client.DownloadString(url + "?format=json&q=" + Uri.EscapeDataString(endereco ?? ""));
-                    var lista = NinjaSerializer.Deserialize<List<Dictionary<string, string>>>(json);
+                    var lista = JsonConvert.DeserializeObject<List<Dictionary<string, string>>>(json);
                     var ponto = lista?.FirstOrDefault();
                     if (ponto == null)
                     {
