@@ -16,7 +16,7 @@ namespace ecommerce.Controllers
     public partial class HomeController : Controller
     {
         ecommerce.Models.Database1Entities3 db = new ecommerce.Models.Database1Entities3();
-        ecommerce.Models.Database1Entities5 db1 = new Models.Database1Entities5();
+        ecommerce.Models.Database1Entities5 productDb = new Models.Database1Entities5();
         public bool flag;
         int count;
 
@@ -25,7 +25,7 @@ namespace ecommerce.Controllers
             if (disposing)
             {
                 db.Dispose();
-                db1.Dispose();
+                productDb.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -41,34 +41,34 @@ namespace ecommerce.Controllers
         }
         public ActionResult Checkout(int id = 0)
         {
-            ecommerce.Models.Product prouduct = db1.Products.Find(id);
-            if (prouduct != null)
+            ecommerce.Models.Product product = productDb.Products.Find(id);
+            if (product != null)
             {
                 if (Session["Add1"] == "100")
                 {
-                    Session["Add1"] = prouduct.Id;
+                    Session["Add1"] = product.Id;
                 }
                 else if (Session["Add2"] == "100")
                 {
-                    Session["Add2"] = prouduct.Id;
+                    Session["Add2"] = product.Id;
                 }
                 else if (Session["Add3"] == "100")
                 {
-                    Session["Add3"] = prouduct.Id;
+                    Session["Add3"] = product.Id;
                 }
                 else if (Session["Add4"] == "100")
                 {
-                    Session["Add4"] = prouduct.Id;
+                    Session["Add4"] = product.Id;
                     count++;
                 }
                 else if (Session["Add5"] == "100")
                 {
-                    Session["Add5"] = prouduct.Id;
+                    Session["Add5"] = product.Id;
                     count++;
                 }
                 else if (Session["Add6"] == "100")
                 {
-                    Session["Add6"] = prouduct.Id;
+                    Session["Add6"] = product.Id;
                     count++;
                 }
                 return RedirectToAction("Index");
@@ -98,7 +98,6 @@ namespace ecommerce.Controllers
         public ActionResult ContactOnPage()
         {
 
-            // used for gmail email.
             string to = "shop.owner@mail.example";
 
             string from = Request["Email"].ToString();
@@ -113,9 +112,9 @@ namespace ecommerce.Controllers
                 using SmtpClient smtp = new SmtpClient();
                 smtp.Host = ConfigurationManager.AppSettings["ShopSmtpHost"];
                 smtp.EnableSsl = bool.Parse(ConfigurationManager.AppSettings["ShopSmtpSsl"]);
-                NetworkCredential NetworkCred = new NetworkCredential(ConfigurationManager.AppSettings["ShopSmtpUser"], ConfigurationManager.AppSettings["ShopSmtpPassword"]);
+                NetworkCredential networkCredential = new NetworkCredential(ConfigurationManager.AppSettings["ShopSmtpUser"], ConfigurationManager.AppSettings["ShopSmtpPassword"]);
                 smtp.UseDefaultCredentials = false;
-                smtp.Credentials = NetworkCred;
+                smtp.Credentials = networkCredential;
                 smtp.Port = int.Parse(ConfigurationManager.AppSettings["ShopSmtpPort"]);
                 smtp.Send(mm);
                 ViewBag.Message = "Email Sent";
@@ -169,20 +168,20 @@ namespace ecommerce.Controllers
         {
             string email = Request["Email"].ToString();
             string pass = Request["Pass"].ToString();
-            Models.signup users = db.signups.Where(a => a.Email.Equals(email)).ToList().Where(a => Crypto.VerifyHashedPassword(a.Password, pass)).FirstOrDefault();
-            if (users != null)
+            Models.signup user = db.signups.Where(a => a.Email.Equals(email)).ToList().Where(a => Crypto.VerifyHashedPassword(a.Password, pass)).FirstOrDefault();
+            if (user != null)
             {
 
-                if (users.Email.ToString() == ConfigurationManager.AppSettings["ShopAdminEmail"] && pass == ConfigurationManager.AppSettings["ShopAdminPassword"])
+                if (user.Email == ConfigurationManager.AppSettings["ShopAdminEmail"] && pass == ConfigurationManager.AppSettings["ShopAdminPassword"])
                 {
-                    Session["Email"] = users.Email.ToString();
-                    Session["Password"] = users.Password.ToString();
+                    Session["Email"] = user.Email;
+                    Session["Password"] = user.Password;
                     return RedirectToAction("../Home1");
                 }
                 else {
                     Session["User"] = "Yes";
-                    Session["Email"] = users.Email.ToString();
-                    Session["Password"] = users.Password.ToString();
+                    Session["Email"] = user.Email;
+                    Session["Password"] = user.Password;
                     Session["Add1"] = "100";
                     Session["Add2"] = "100";
                     Session["Add3"] = "100";
@@ -208,7 +207,7 @@ namespace ecommerce.Controllers
         }
         public ActionResult Single(int id = 10)
         {
-            Models.Product product = db1.Products.Find(id);
+            Models.Product product = productDb.Products.Find(id);
             if (product == null)
             {
                 return HttpNotFound();
@@ -242,7 +241,7 @@ namespace ecommerce.Controllers
         public ActionResult Search()
         {
             string name = Request["search"].ToString();
-            var row = db1.Products.Where(u => u.Name ==name).FirstOrDefault();
+            var row = productDb.Products.Where(u => u.Name ==name).FirstOrDefault();
             if (row == null)
             {
                 return RedirectToAction("Index");
@@ -318,9 +317,9 @@ namespace ecommerce.Controllers
                 using SmtpClient smtp = new SmtpClient();
                 smtp.Host = ConfigurationManager.AppSettings["ShopSmtpHost"];
                 smtp.EnableSsl = bool.Parse(ConfigurationManager.AppSettings["ShopSmtpSsl"]);
-                NetworkCredential NetworkCred = new NetworkCredential(ConfigurationManager.AppSettings["ShopSmtpUser"], ConfigurationManager.AppSettings["ShopSmtpPassword"]);
+                NetworkCredential networkCredential = new NetworkCredential(ConfigurationManager.AppSettings["ShopSmtpUser"], ConfigurationManager.AppSettings["ShopSmtpPassword"]);
                 smtp.UseDefaultCredentials = false;
-                smtp.Credentials = NetworkCred;
+                smtp.Credentials = networkCredential;
                 smtp.Port = int.Parse(ConfigurationManager.AppSettings["ShopSmtpPort"]);
                 smtp.Send(mm);
                 return RedirectToAction("Index");

@@ -14,8 +14,8 @@ namespace ecommerce.Controllers.admin
     public class Home1Controller : Controller
     {
         Database1Entities3 db = new Database1Entities3();
-        Database1Entities5 db1 = new Database1Entities5();
-        Database1Entities6 db2 = new Database1Entities6();
+        Database1Entities5 productDb = new Database1Entities5();
+        Database1Entities6 electroDb = new Database1Entities6();
 
         /// <summary>Pictures an upload may be; it goes into a folder the site serves.</summary>
         static readonly string[] PictureExtensions = { ".jpg", ".jpeg", ".png", ".gif" };
@@ -46,8 +46,8 @@ namespace ecommerce.Controllers.admin
             if (disposing)
             {
                 db.Dispose();
-                db1.Dispose();
-                db2.Dispose();
+                productDb.Dispose();
+                electroDb.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -72,11 +72,11 @@ namespace ecommerce.Controllers.admin
         [ValidateAntiForgeryToken]
         public ActionResult Index(HttpPostedFileBase file)
         {
-            using Database1Entities5 db1 = new Database1Entities5();
+            using Database1Entities5 productDb = new Database1Entities5();
           
-            string fileName = Request["Name"].ToString();
+            string name = Request["Name"].ToString();
             string price = Request["Price"].ToString();
-            var row= db1.Products.Where(u => u.Name == fileName).FirstOrDefault();
+            var row= productDb.Products.Where(u => u.Name == name).FirstOrDefault();
 
             if (row==null)
             {
@@ -89,20 +89,20 @@ namespace ecommerce.Controllers.admin
                         file.SaveAs(path);
                         ViewBag.Message = "File uploaded successfully";
                         Product product = new Product();
-                        product.Name = fileName;
+                        product.Name = name;
                         product.Price = price;
                         product.Image = System.IO.Path.GetFileName(file.FileName);
                         product.IsDeleted = "No";
                         if (ModelState.IsValid)
                         {
-                            db1.Products.Add(product);
-                            db1.SaveChanges();
+                            productDb.Products.Add(product);
+                            productDb.SaveChanges();
 
                         }
                     }
                     catch (Exception ex)
                     {
-                        ViewBag.Message = "ERROR:" + ex.Message.ToString();
+                        ViewBag.Message = "ERROR:" + ex.Message;
                     }
                 }
                 else
@@ -115,8 +115,8 @@ namespace ecommerce.Controllers.admin
             {
                 row.IsDeleted = "No";
                
-                db1.Entry(row).State = EntityState.Modified;
-                db1.SaveChanges();
+                productDb.Entry(row).State = EntityState.Modified;
+                productDb.SaveChanges();
             }
 
            
@@ -131,7 +131,7 @@ namespace ecommerce.Controllers.admin
 
         public ActionResult Delete(int id = 0)
         {
-            Product pro = db1.Products.Find(id);
+            Product pro = productDb.Products.Find(id);
             if (pro == null)
             {
                 return HttpNotFound();
@@ -144,15 +144,15 @@ namespace ecommerce.Controllers.admin
         public ActionResult DeleteConfirmed(int id)
         {
 
-            ecommerce.Models.Product pro = db1.Products.Find(id);
+            ecommerce.Models.Product pro = productDb.Products.Find(id);
             pro.IsDeleted = "Yes";
-            db1.SaveChanges();
+            productDb.SaveChanges();
             return RedirectToAction("Index");
         }
 
         public ActionResult Edit(int id)
         {
-            Product pro = db1.Products.Find(id);
+            Product pro = productDb.Products.Find(id);
             if (pro == null)
             {
                 return HttpNotFound();
@@ -165,8 +165,8 @@ namespace ecommerce.Controllers.admin
         public ActionResult Edit(Product pro)
         {
             pro.IsDeleted = "No";
-            db1.Entry(pro).State = EntityState.Modified;
-            db1.SaveChanges();
+            productDb.Entry(pro).State = EntityState.Modified;
+            productDb.SaveChanges();
             return RedirectToAction("Index");
         }
         public ActionResult Contact()
@@ -192,12 +192,12 @@ namespace ecommerce.Controllers.admin
         [ValidateAntiForgeryToken]
         public ActionResult IndexForElectro(HttpPostedFileBase file)
         {
-            using Database1Entities6 db3 = new Database1Entities6();
-            string fileName = Request["Name"].ToString();
+            using Database1Entities6 electroDb = new Database1Entities6();
+            string name = Request["Name"].ToString();
             string price = Request["Price"].ToString();
             string color = Request["Color"].ToString();
             string quality = Request["Quality"].ToString();
-            var row = db3.Electroes.Where(u => u.Name == fileName).FirstOrDefault();
+            var row = electroDb.Electroes.Where(u => u.Name == name).FirstOrDefault();
 
             if (row == null)
             {
@@ -210,23 +210,23 @@ namespace ecommerce.Controllers.admin
                         file.SaveAs(path);
                         TempData["Message"] = "File uploaded successfully";
                         Electro electro = new Electro();
-                        electro.Name = fileName;
+                        electro.Name = name;
                         electro.Price = price;
-                         electro.Color = color;
+                        electro.Color = color;
                         electro.Quality = quality;
                         electro.Image = System.IO.Path.GetFileName(file.FileName);
                         electro.IsDeleted = "No";
 
                         if (ModelState.IsValid)
                         {
-                            db3.Electroes.Add(electro);
-                            db3.SaveChanges();
+                            electroDb.Electroes.Add(electro);
+                            electroDb.SaveChanges();
 
                         }
                     }
                     catch (Exception ex)
                     {
-                        TempData["Message"] = "ERROR:" + ex.Message.ToString();
+                        TempData["Message"] = "ERROR:" + ex.Message;
                     }
                 }
                 else
@@ -238,8 +238,8 @@ namespace ecommerce.Controllers.admin
             {
                 row.IsDeleted = "No";
 
-                db3.Entry(row).State = EntityState.Modified;
-                db3.SaveChanges();
+                electroDb.Entry(row).State = EntityState.Modified;
+                electroDb.SaveChanges();
             }
             return RedirectToAction("Index");
         }
@@ -250,7 +250,7 @@ namespace ecommerce.Controllers.admin
         }
         public ActionResult EditForElectro(int id)
         {
-            Electro electro = db2.Electroes.Find(id);
+            Electro electro = electroDb.Electroes.Find(id);
             if (electro == null)
             {
                 return HttpNotFound();
@@ -263,14 +263,14 @@ namespace ecommerce.Controllers.admin
         public ActionResult EditForElectro(Electro pro)
         {
             pro.IsDeleted = "No";
-            db2.Entry(pro).State = EntityState.Modified;
-            db2.SaveChanges();
+            electroDb.Entry(pro).State = EntityState.Modified;
+            electroDb.SaveChanges();
             return RedirectToAction("Index");
         }
 
         public ActionResult DeleteForElectro(int id = 0)
         {
-            Electro pro = db2.Electroes.Find(id);
+            Electro pro = electroDb.Electroes.Find(id);
             if (pro == null)
             {
                 return HttpNotFound();
@@ -282,9 +282,9 @@ namespace ecommerce.Controllers.admin
         [ValidateAntiForgeryToken]
         public ActionResult DeleteConfirmedForElectro(int id)
         {
-            ecommerce.Models.Electro pro = db2.Electroes.Find(id);
+            ecommerce.Models.Electro pro = electroDb.Electroes.Find(id);
             pro.IsDeleted = "Yes";
-            db2.SaveChanges();
+            electroDb.SaveChanges();
             return RedirectToAction("Index");
         }
     }
