@@ -301,7 +301,7 @@ namespace Ecommerce.Classes
             ssnModel.Codigo = cliente.cdCliente;
             ssnModel.Email = usr.dsLogin;
 
-            if (cliente.cdTipoCliente == 2)
+            if (cliente.cdTipoCliente == (int)TipoCliente.distribuidor)
             {
                 ssnModel.Distribuidor = new Sessao.SessaoDistribuidor();
                 ssnModel.Distribuidor.cdProposta = cliente.cdTipoProposta;
@@ -324,7 +324,7 @@ namespace Ecommerce.Classes
             carrinhoModel.BuscaCarrinhoSessao(ssnModel);
             carrinhoModel.ValidarTipoPrecoCarrinho(ssnModel);
 
-            if ((cliente.cdTipoCliente == 2) && isMigracaoProposta)
+            if ((cliente.cdTipoCliente == (int)TipoCliente.distribuidor) && isMigracaoProposta)
             {
                 carrinhoModel.AtivarMigracaoProposta(ssnModel);
             }

@@ -23,7 +23,7 @@ namespace Ecommerce.Controllers
         {
             CadastroClienteModel model = new CadastroClienteModel();
             model.isCadastro = true;
-            model.cdTipoCliente = 1;
+            model.cdTipoCliente = (int)TipoCliente.consumidor;
             model.token = new Crypto().Encrypt("0");
             return View("Cadastro",model);
         }
@@ -32,7 +32,7 @@ namespace Ecommerce.Controllers
         {
             CadastroClienteModel model = new CadastroClienteModel();
             model.isCadastro = true;
-            model.cdTipoCliente = 2;
+            model.cdTipoCliente = (int)TipoCliente.distribuidor;
             model.token = new Crypto().Encrypt("0");
             return View("Cadastro", model);
         }
@@ -170,7 +170,7 @@ namespace Ecommerce.Controllers
 
             try
             {
-                var items = db.tb_Cliente.Where(u => u.cdTipoCliente == 2 && u.dtAtivacao != null && (u.cdCliente.ToString() == search || u.nmCliente.Contains(search)));
+                var items = db.tb_Cliente.Where(u => u.cdTipoCliente == (int)TipoCliente.distribuidor && u.dtAtivacao != null && (u.cdCliente.ToString() == search || u.nmCliente.Contains(search)));
 
                 model = items
                 .Select(u => new { cdPatrocinador = u.cdCliente,
@@ -194,7 +194,7 @@ namespace Ecommerce.Controllers
                 var itens = db.tb_Cliente.Join(db.tb_CentroDistribuicao,
                 u => u.cdCliente,
                 c => c.cdCliente,
-                (u, c) => new { u, c }).Where(h => h.u.dtAtivacao != null && h.u.cdTipoCliente == 2);
+                (u, c) => new { u, c }).Where(h => h.u.dtAtivacao != null && h.u.cdTipoCliente == (int)TipoCliente.distribuidor);
 
                 patrocinador = itens.Select(u => new
                 {
@@ -239,7 +239,7 @@ namespace Ecommerce.Controllers
                 u.cdCliente != model.cdCliente
                 ).ToList();
 
-                if(model.cdTipoCliente == 2)
+                if(model.cdTipoCliente == (int)TipoCliente.distribuidor)
                 {
                     if(string.IsNullOrEmpty(dsUsuario))
                     {
@@ -362,7 +362,7 @@ namespace Ecommerce.Controllers
                     modelUsuario.idStatus = false;
                     modelUsuario.cdGrupoAcesso = null;
 
-                    if (cliente.cdTipoCliente == 2)
+                    if (cliente.cdTipoCliente == (int)TipoCliente.distribuidor)
                     {
                         modelUsuario.cdGrupoAcesso = 4;
                     }
@@ -442,7 +442,7 @@ namespace Ecommerce.Controllers
                             modelUsuario.dtAtivacaoEmail = null;
                             modelUsuario.cdGrupoAcesso = null;
 
-                            if (cliente.cdTipoCliente == 2)
+                            if (cliente.cdTipoCliente == (int)TipoCliente.distribuidor)
                             {
                                 modelUsuario.cdGrupoAcesso = 4;
                             }
@@ -460,7 +460,7 @@ namespace Ecommerce.Controllers
                             modelUsuario.dtAtivacaoEmail = null;
                             modelUsuario.cdGrupoAcesso = null;
 
-                            if (cliente.cdTipoCliente == 2)
+                            if (cliente.cdTipoCliente == (int)TipoCliente.distribuidor)
                             {
                                 modelUsuario.cdGrupoAcesso = 4;
                             }

@@ -253,7 +253,7 @@ namespace Ecommerce.Controllers
                         ret.setSucesso();
 
                         tb_Cliente cliente = db.tb_Cliente.Where(u => u.cdCliente == user.cdCliente).FirstOrDefault();
-                        if (cliente.cdTipoCliente == 1)
+                        if (cliente.cdTipoCliente == (int)TipoCliente.consumidor)
                         {
                             var patrocinador = db.tb_Cliente.Where(u => u.cdCliente == cliente.cdPatrocinador).FirstOrDefault();
                             var patrocinadorLogin = db.tb_Usuario.Where(u => u.cdCliente == cliente.cdPatrocinador).Select(u => u.dsUsuario).FirstOrDefault();
