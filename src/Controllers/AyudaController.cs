@@ -63,7 +63,7 @@ namespace Ecommerce.Controllers
         {
             // Projects each question with its related questions; ToList on the inner set lets
             // Entity Framework build them in the same query.
-            var a = db.tb_Faq.Select(faq => new FAQViewModel
+            return db.tb_Faq.Select(faq => new FAQViewModel
             {
                 cdFaq = faq.cdFaq,
                 dsPergunta = faq.dsPergunta,
@@ -75,8 +75,6 @@ namespace Ecommerce.Controllers
                     dsPerguntaRelacionada = i.tb_Faq1.dsPergunta
                 }).ToList()
             }).ToList();
-
-            return a;
         }
         #endregion
 
@@ -88,10 +86,9 @@ namespace Ecommerce.Controllers
             Retorno ret = new Retorno();
             try
             {
-                DBContext db = new DBContext();
-                EmailService dao = new EmailService();
+                EmailService emailService = new EmailService();
                 // The server name from Settings is passed along with the form fields.
-                ret = dao.EnviarContato(Nome, Email,Telefone, Mensagem, Settings.getNmServidor);
+                ret = emailService.EnviarContato(Nome, Email,Telefone, Mensagem, Settings.getNmServidor);
             }
             catch (Exception)
             {

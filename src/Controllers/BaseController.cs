@@ -78,9 +78,9 @@ namespace Ecommerce.Controllers
             }
             else
             {
-                Imagens imgCollor = new Imagens();
+                Imagens imagens = new Imagens();
                 // Colour is passed without '#', so "#FF0000" and "FF0000" behave the same.
-                strm = imgCollor.ShadeColor(file, color.Replace("#", ""));
+                strm = imagens.ShadeColor(file, color.Replace("#", ""));
             }
 
             Response.Clear();

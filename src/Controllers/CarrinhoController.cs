@@ -99,16 +99,16 @@ namespace Ecommerce.Controllers
                 tb_Carrinho carrinho = modelCarrinho.BuscaCarrinhoSessao(ssn);
 
                 //........consulta de itens de acordo com o caderno do cliente
-                lstItens = (from t1 in db.tb_Produto
-                            from t2 in db.tb_CadernoItem
-                            where t1.cdProduto == t2.cdProduto || t1.cdProduto == t2.cdKit
-                            where (t2.cdCaderno == carrinho.cdCaderno) &&
-                                  (t1.idStatus == true) &&
-                                  (t1.idSugestaoAtivacao == false)
+                lstItens = (from produto in db.tb_Produto
+                            from itemCaderno in db.tb_CadernoItem
+                            where produto.cdProduto == itemCaderno.cdProduto || produto.cdProduto == itemCaderno.cdKit
+                            where (itemCaderno.cdCaderno == carrinho.cdCaderno) &&
+                                  (produto.idStatus == true) &&
+                                  (produto.idSugestaoAtivacao == false)
                             select new
                             {
-                                cdCadernoItem = t2.cdCadernoItem,
-                                dsProduto = t1.cdProduto + " - " + t1.nmProduto
+                                cdCadernoItem = itemCaderno.cdCadernoItem,
+                                dsProduto = produto.cdProduto + " - " + produto.nmProduto
                             }).ToList<object>();
 
             }
@@ -270,11 +270,9 @@ namespace Ecommerce.Controllers
                 var frete = modelCarrinho.setFormaEntrega(db, carrinho.cdCarrinho, cdFormaEntrega, cdEndereco, cdCentroDistribuicao);
                 // The full freight object is serialized and encrypted into tk so it can be sent
                 // back later; the plain fields beside it are for display.
-                var cript = new Crypto();
-
                 ret.Object = new
                 {
-                    tk = cript.Encrypt(JsonConvert.SerializeObject(frete)),
+                    tk = new Crypto().Encrypt(JsonConvert.SerializeObject(frete)),
                     endereco = frete.cdEndereco,
                     entrega = frete.cdFormaEntrega,
                     vlFrete = frete.vlFrete
@@ -398,7 +396,7 @@ namespace Ecommerce.Controllers
                         // A distributor whose session carries a proposal may only hold a
                         // distributor cart of type compra or land; anything else aborts with code
                         // 1001 through the catch below.
-                        if (carrinho.cdTipoCliente != (int)( TipoCliente.distribuidor) 
+                        if (carrinho.cdTipoCliente != (int)TipoCliente.distribuidor
                             || (carrinho.idTipoCarrinho != (int)TipoCarrinho.compra && carrinho.idTipoCarrinho != (int)TipoCarrinho.land))
                         {
                             throw new Exception("O carrinho atual esta em um formato inválido. Código 1001");

@@ -215,11 +215,11 @@ namespace Ecommerce.Controllers
         public ActionResult Linha(int id)
         {
             LinhaModel model = new LinhaModel();
-            var tlinha = db.tb_LinhaProduto.Where(u => u.cdLinhaProduto == id).FirstOrDefault();
-            if (tlinha != null)
+            var linha = db.tb_LinhaProduto.Where(u => u.cdLinhaProduto == id).FirstOrDefault();
+            if (linha != null)
             {
-                model.Codigo = tlinha.cdLinhaProduto;
-                model.Nome = tlinha.dsLinhaProduto;
+                model.Codigo = linha.cdLinhaProduto;
+                model.Nome = linha.dsLinhaProduto;
             }
             var query = BuscaProdutos(null, null, model.Codigo, null, null);
 
@@ -379,9 +379,8 @@ namespace Ecommerce.Controllers
 
         public ActionResult Produto(string id)
         {
-            ProdutoModel model = new ProdutoModel();
             DBContext db = new DBContext();
-            model = BuscaProdutos(id, null, null, null, null).FirstOrDefault();
+            ProdutoModel model = BuscaProdutos(id, null, null, null, null).FirstOrDefault();
             if (model != null)
             {
                 int cat = 0;
@@ -395,8 +394,7 @@ namespace Ecommerce.Controllers
                 }
                 if (cat > 0)
                 {
-                    var categorias = db.fnBuscaCategoriasSuperioresVitrine(cat)
-                    .Select(u => u).ToList();
+                    var categorias = db.fnBuscaCategoriasSuperioresVitrine(cat).ToList();
                     if (categorias != null)
                     {
                         model.ListaMigalha = new List<ProdutoModel.Migalha>();
@@ -409,7 +407,6 @@ namespace Ecommerce.Controllers
                         }
                     }
                 }
-                model.ListaComentarios = new List<ProdutoModel.Comentario>();
                 model.ListaComentarios = db.tb_ProdutoComentario
                     .Where(c => c.cdProduto == model.Codigo && c.idStatus == 1)
                     .Select(c => new ProdutoModel.Comentario()
@@ -509,7 +506,7 @@ namespace Ecommerce.Controllers
                         Imagem = p.dsImagem,
                         Linha = p.tb_LinhaProduto.dsLinhaProduto,
                         Peso = p.nrPeso,
-                        ValorRM = (carrinho.cdTipoCliente == 2 ? pc.vlPrecoDistribuidor : (pc.vlPrecoInicial == 0 ? pc.vlPrecoDistribuidor : pc.vlPrecoInicial)),
+                        ValorRM = (carrinho.cdTipoCliente == (int)TipoCliente.distribuidor ? pc.vlPrecoDistribuidor : (pc.vlPrecoInicial == 0 ? pc.vlPrecoDistribuidor : pc.vlPrecoInicial)),
                         ValorProduto = p.vlPrecoInicial,
                         Pontos = pc.qtPontos,
                         DataInicioEspecial = p.dtInicioEspecial,
@@ -599,7 +596,7 @@ namespace Ecommerce.Controllers
                                               Nome = u.nmProduto,
                                               Imagem = u.dsImagem,
                                               Linha = u.tb_LinhaProduto.dsLinhaProduto,
-                                              ValorRM = (carrinho.cdTipoCliente == 2
+                                              ValorRM = (carrinho.cdTipoCliente == (int)TipoCliente.distribuidor
                                                             ? c.vlPrecoDistribuidor
                                                             : (c.vlPrecoInicial == 0
                                                                ? c.vlPrecoDistribuidor
@@ -629,7 +626,7 @@ namespace Ecommerce.Controllers
                                                 Nome = u.nmProduto,
                                                 Imagem = u.dsImagem,
                                                 Linha = u.tb_LinhaProduto.dsLinhaProduto,
-                                                ValorRM = (carrinho.cdTipoCliente == 2
+                                                ValorRM = (carrinho.cdTipoCliente == (int)TipoCliente.distribuidor
                                                             ? c.vlPrecoDistribuidor
                                                             : (c.vlPrecoInicial == 0
                                                                ? c.vlPrecoDistribuidor
@@ -659,7 +656,7 @@ namespace Ecommerce.Controllers
                                              Nome = u.nmProduto,
                                              Imagem = u.dsImagem,
                                              Linha = u.tb_LinhaProduto.dsLinhaProduto,
-                                             ValorRM = (carrinho.cdTipoCliente == 2
+                                             ValorRM = (carrinho.cdTipoCliente == (int)TipoCliente.distribuidor
                                                             ? c.vlPrecoDistribuidor
                                                             : (c.vlPrecoInicial == 0
                                                                ? c.vlPrecoDistribuidor

@@ -83,7 +83,7 @@ namespace Ecommerce.Models
                                                 nmProduto = pr.nmProduto,
                                                 dsImagem = pr.dsImagem,
                                                 qtProduto = 1,
-                                                vlProduto = carrinho.cdTipoCliente == 2 ? ci.vlPrecoDistribuidor : ci.vlPrecoInicial,
+                                                vlProduto = carrinho.cdTipoCliente == (int)TipoCliente.distribuidor ? ci.vlPrecoDistribuidor : ci.vlPrecoInicial,
                                                 idTipo = pr.idTipo
                                             }).ToList();
             }

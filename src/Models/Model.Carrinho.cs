@@ -163,8 +163,8 @@ namespace Ecommerce.Models
                 // 1.
                 if (ssn.Codigo == 0)
                 {
-                    carrinho.cdTipoCliente = (int)1;
-                    carrinho.idTipoCarrinho = (int)2;
+                    carrinho.cdTipoCliente = (int)TipoCliente.consumidor;
+                    carrinho.idTipoCarrinho = (int)TipoCarrinho.compra;
                 }
                 else
                 {
@@ -172,19 +172,19 @@ namespace Ecommerce.Models
                     {
                         if (ssn.Distribuidor.cdProposta != null)
                         {
-                            carrinho.cdTipoCliente = (int)2;
-                            carrinho.idTipoCarrinho = (int)2;
+                            carrinho.cdTipoCliente = (int)TipoCliente.distribuidor;
+                            carrinho.idTipoCarrinho = (int)TipoCarrinho.compra;
                         }
                         else
                         {
-                            carrinho.cdTipoCliente = (int)1;
-                            carrinho.idTipoCarrinho = (int)1;
+                            carrinho.cdTipoCliente = (int)TipoCliente.consumidor;
+                            carrinho.idTipoCarrinho = (int)TipoCarrinho.proposta;
                         }
                     }
                     else
                     {
-                        carrinho.cdTipoCliente = (int)1;
-                        carrinho.idTipoCarrinho = (int)2;
+                        carrinho.cdTipoCliente = (int)TipoCliente.consumidor;
+                        carrinho.idTipoCarrinho = (int)TipoCarrinho.compra;
                     }
                     carrinho.cdCliente = ssn.Codigo;
                 }
@@ -286,7 +286,7 @@ namespace Ecommerce.Models
                         cdProduto = i.cdProduto,
                         nmProduto = i.nmProduto,
                         nrQuantidade = u.nrQuantidade * (p.ci.qtdItensAtendidos ?? 0),
-                        vlProduto = carrinho.cdTipoCliente == 2 ? u.vlPrecoDistribuidor : u.vlPrecoInicial
+                        vlProduto = carrinho.cdTipoCliente == (int)TipoCliente.distribuidor ? u.vlPrecoDistribuidor : u.vlPrecoInicial
                     }
                     ).ToList()
                 }).ToList();
@@ -358,9 +358,8 @@ namespace Ecommerce.Models
                     {
                         foreach (var item in proposta.listaProdutos)
                         {
-                            // A migration cart, type 3, does not receive proposal products of type
-                            // 3.
-                            if (carrinho.idTipoCarrinho == 3 && item.idTipo == 3) { continue; }
+                            // A migration cart does not receive the proposal's service products.
+                            if (carrinho.idTipoCarrinho == (int)TipoCarrinho.land && item.idTipo == (int)TipoProduto.Servico) { continue; }
                             tb_CarrinhoItem caritem = new tb_CarrinhoItem()
                             {
                                 cdCarrinho = carrinho.cdCarrinho,
@@ -446,7 +445,7 @@ namespace Ecommerce.Models
                             qtdItensAtendidos = itensAtendidos,
                             idBrinde = false,
                             isItemProposta = kitSugestao,
-                            vlProduto = carrinho.cdTipoCliente == 2 && carrinho.cdProposta == null ? itemCaderno.vlPrecoDistribuidor.Value : itemCaderno.vlPrecoInicial.Value,
+                            vlProduto = carrinho.cdTipoCliente == (int)TipoCliente.distribuidor && carrinho.cdProposta == null ? itemCaderno.vlPrecoDistribuidor.Value : itemCaderno.vlPrecoInicial.Value,
                             qtPontos = itemCaderno.qtPontos
                         };
                         db.tb_CarrinhoItem.Add(caritem);
@@ -866,9 +865,9 @@ namespace Ecommerce.Models
                                 // neither reserved nor logged.
                                 estoque.qtReservada += (int)reserva.qtdReservar;
                                 db.SaveChanges();
-                                var resevaSave = new Ecommerce.Data.tb_Reserva
+                                var novaReserva = new Ecommerce.Data.tb_Reserva
                                 {
-                                    cdCarrinho = (int)x.cdCarrinho
+                                    cdCarrinho = x.cdCarrinho
                                     ,
                                     cdProduto = reserva.cdProduto
                                     ,
@@ -876,7 +875,7 @@ namespace Ecommerce.Models
                                     ,
                                     dtReserva = System.DateTime.Now
                                 };
-                                db.tb_Reserva.Add(resevaSave);
+                                db.tb_Reserva.Add(novaReserva);
                                 db.SaveChanges();
                             }
                         });
@@ -923,7 +922,7 @@ namespace Ecommerce.Models
                     }
                     else
                     {
-                        if (carrinho.cdTipoCliente != 1)
+                        if (carrinho.cdTipoCliente != (int)TipoCliente.consumidor)
                         {
                             List<tb_CarrinhoItem> plist = db.tb_CarrinhoItem.Where(u => u.cdCarrinho == carrinho.cdCarrinho).ToList();
                             if (plist != null && plist.Count > 0) { db.tb_CarrinhoItem.RemoveRange(plist); db.SaveChanges(); }
@@ -935,8 +934,8 @@ namespace Ecommerce.Models
                         }
                         carrinho.cdCliente = ssn.Codigo;
                         carrinho.cdProposta = null;
-                        carrinho.cdTipoCliente = 1;
-                        carrinho.idTipoCarrinho = 1;
+                        carrinho.cdTipoCliente = (int)TipoCliente.consumidor;
+                        carrinho.idTipoCarrinho = (int)TipoCarrinho.proposta;
                         carrinho.dtAtualizacao = dtAgora;
                         db.SaveChanges();
                     }
@@ -945,22 +944,22 @@ namespace Ecommerce.Models
                 // deleted row, and the save here works on that detached instance.
                 if (ssn.Consumidor != null)
                 {
-                    if (carrinho.cdTipoCliente != 1)
+                    if (carrinho.cdTipoCliente != (int)TipoCliente.consumidor)
                     {
                         List<tb_CarrinhoItem> plist = db.tb_CarrinhoItem.Where(u => u.cdCarrinho == carrinho.cdCarrinho).ToList();
                         if (plist != null && plist.Count > 0) { db.tb_CarrinhoItem.RemoveRange(plist); db.SaveChanges(); }
                     }
                     carrinho.cdCliente = ssn.Codigo;
                     carrinho.cdProposta = null;
-                    carrinho.cdTipoCliente = 1;
-                    carrinho.idTipoCarrinho = 2;
+                    carrinho.cdTipoCliente = (int)TipoCliente.consumidor;
+                    carrinho.idTipoCarrinho = (int)TipoCarrinho.compra;
                     carrinho.dtAtualizacao = dtAgora;
                     db.SaveChanges();
                 }
             }
         }
         /// <summary>
-        /// Turns a distributor-with-proposal cart into a migration cart, type 3. It empties the
+        /// Turns a distributor-with-proposal cart into a migration cart. It empties the
         /// cart and clears delivery, payment, proposal and freight so they must be chosen again.
         /// </summary>
         public void AtivarMigracaoProposta(Sessao ssn)
@@ -971,9 +970,9 @@ namespace Ecommerce.Models
             {
                 if (ssn.Distribuidor.cdProposta != null)
                 {
-                    List<tb_CarrinhoItem> itensRepom = db.tb_CarrinhoItem.Where(u => u.cdCarrinho == carrinho.cdCarrinho).ToList();
-                    if (itensRepom != null && itensRepom.Count > 0) { db.tb_CarrinhoItem.RemoveRange(itensRepom); db.SaveChanges(); }
-                    carrinho.idTipoCarrinho = 3;
+                    List<tb_CarrinhoItem> itens = db.tb_CarrinhoItem.Where(u => u.cdCarrinho == carrinho.cdCarrinho).ToList();
+                    if (itens != null && itens.Count > 0) { db.tb_CarrinhoItem.RemoveRange(itens); db.SaveChanges(); }
+                    carrinho.idTipoCarrinho = (int)TipoCarrinho.land;
                     carrinho.idFormaEntrega = null;
                     carrinho.idFormaPagamento = null;
                     carrinho.cdProposta = null;
@@ -984,12 +983,12 @@ namespace Ecommerce.Models
         }
 
         /// <summary>
-        /// Adds the first type-3 product of the proposal to the service name and value. Migration
+        /// Adds the first service product of the proposal to the service name and value. Migration
         /// carts leave the value unchanged and get an empty service name.
         /// </summary>
         private void AtualizarServicoProposta(CarrinhoProposta x)
         {
-            var itemproposta = x.listaProdutos.Where(p => p.idTipo == 3).FirstOrDefault();
+            var itemproposta = x.listaProdutos.Where(p => p.idTipo == (int)TipoProduto.Servico).FirstOrDefault();
             x.nmServico = !isMigracao && itemproposta != null ? " + " + itemproposta.nmProduto : string.Empty;
             x.vlServico += !isMigracao && itemproposta != null && itemproposta.vlProduto != null ? itemproposta.vlProduto.GetValueOrDefault() : 0;
         }

@@ -26,7 +26,7 @@ namespace Ecommerce.Models
 				novoPedido.cdCliente = carrinho.cdCliente.Value;
 				novoPedido.cdTipoCliente = cliente.cdTipoCliente;
 				novoPedido.dtPedido = hoje;
-				novoPedido.cdPedidoStatus = 3;
+				novoPedido.cdPedidoStatus = (int)Enumeradores.PedidoStatus.Faturado;
 				novoPedido.cdCaderno = carrinho.cdCaderno;
 				novoPedido.idTipoPedido = carrinho.idTipoCarrinho;
 				novoPedido.vlTotalEncargos = frete.vlFrete;
@@ -67,7 +67,7 @@ namespace Ecommerce.Models
 				// incia histórico do pedido em aguard aprovação
 				var ht = new tb_PedidoHistorico();
 				ht.cdPedido = novoPedido.cdPedido;
-				ht.cdPedidoStatus = 1;
+				ht.cdPedidoStatus = (int)Enumeradores.PedidoStatus.AguardandoAprovacao;
 				ht.dtGeracao = hoje;
 				ht.userId = ssn.UserID;
 				ht.dsHost = Environment.MachineName;
@@ -142,7 +142,7 @@ namespace Ecommerce.Models
 										cdKit = kit.cdProduto,
 										i.cdProduto,
 										qtItemSolicitado = u.nrQuantidade,
-										vlPreco = carrinho.cdTipoCliente == 2
+										vlPreco = carrinho.cdTipoCliente == (int)TipoCliente.distribuidor
 											? u.vlPrecoDistribuidor.Value
 											: u.vlPrecoInicial.Value,
 										vlRateio = 0
@@ -191,8 +191,7 @@ namespace Ecommerce.Models
 				pe.nmDepartamento = frete.nmDepartamento;
 				pe.nmRegiao = frete.nmRegiao;
 				pe.dsEndereco = frete.dsEndereco;
-				// cdFormaEntrega 2 marks pickup at the distribution centre.
-				pe.idRetirarCentroDist = frete.cdFormaEntrega == 2 ? true : false;
+				pe.idRetirarCentroDist = frete.cdFormaEntrega == (int)Enumeradores.TipoEntrega.RetirarCentroDistribuicao;
 				// The pickup authorisation takes precedence; the neighbour note is used only when
 				// pickup is not authorised.
 				pe.dsObservacao = model.autorizaRetirada == true
@@ -220,7 +219,7 @@ namespace Ecommerce.Models
 				// pedido aprovado faturado
 				ht = new tb_PedidoHistorico();
 				ht.cdPedido = novoPedido.cdPedido;
-				ht.cdPedidoStatus = 3;
+				ht.cdPedidoStatus = (int)Enumeradores.PedidoStatus.Faturado;
 				ht.dtGeracao = hoje;
 				ht.userId = ssn.UserID;
 				ht.dsHost = Environment.MachineName;

@@ -192,13 +192,13 @@ namespace Ecommerce.Models
                                          i.vlPrecoInicial,
                                          i.vlPrecoDistribuidor,
                                          precoDe = db.tb_CadernoItem.Where(ci => ci.cdCaderno == carrinho.cdCaderno && ci.cdProduto == i.cdProduto)
-                                             .Select(ci => carrinho.cdTipoCliente == 2 ? ci.vlPrecoDistribuidor : ci.vlPrecoInicial).FirstOrDefault()
+                                             .Select(ci => carrinho.cdTipoCliente == (int)TipoCliente.distribuidor ? ci.vlPrecoDistribuidor : ci.vlPrecoInicial).FirstOrDefault()
                                      }).ToList();
 
                 foreach (var item in itensPromocao)
                 {
                     bool isBrinde = item.idBrinde ?? false;
-                    decimal precoPor = isBrinde ? 0 : (carrinho.cdTipoCliente == 2 ? item.vlPrecoDistribuidor : item.vlPrecoInicial) ?? 0;
+                    decimal precoPor = isBrinde ? 0 : (carrinho.cdTipoCliente == (int)TipoCliente.distribuidor ? item.vlPrecoDistribuidor : item.vlPrecoInicial) ?? 0;
                     int qtProduto = item.nrQuantidade ?? 1;
                     // O token leva as vezes que o carrinho atende a promoção; a página mostra o
                     // que resta depois das unidades desta oferta já no carrinho.
@@ -342,7 +342,7 @@ namespace Ecommerce.Models
             if (valoresAgrupados.Count > 0)
             {
                 string formulaNested = valoresAgrupados[0];
-                // Remove here is the RaccoUtil overload taking a set of characters, given "()",
+                // Remove here is the PelvofenUtil overload taking a set of characters, given "()",
                 // not the string index overload.
                 string formulaNestedSemParenteses = formulaNested.Remove("()");
 
