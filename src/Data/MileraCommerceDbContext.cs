@@ -5,7 +5,7 @@ using System.Data.Entity.ModelConfiguration.Conventions;
 namespace Ecommerce.Data
 {
     /// <summary>
-    /// Store B's data (code first, no initializer: the tables come from Database/StoreB.sql).
+    /// Store B's data (code first, no initializer: the tables come from database/StoreB.sql).
     /// </summary>
     public class MileraCommerceDbContext : DbContext
     {

@@ -13,7 +13,7 @@ namespace Ecommerce.Models
 {
 	public class PedidoModel
 	{
-		public tb_Pedido SalvarPedido(DBContext db, decimal? _valorTotal, tb_Carrinho carrinho,
+		public tb_Pedido SalvarPedido(DBContext db, decimal? valorTotal, tb_Carrinho carrinho,
 			CarrinhoModel.CarrinhoFinalizaPedido model, CarrinhoModel.CarrinhoFrete frete,
 			tb_Cliente cliente, List<tb_CarrinhoItem> carrinhoItens,
 			List<CarrinhoModel.CarrinhoItemModel> listaItens, Sessao ssn)
@@ -36,7 +36,7 @@ namespace Ecommerce.Models
 				// sum, and an empty cart gives 0 through IsNull(0).
 				novoPedido.vlTotalItens = carrinhoItens.Sum(p => p.qtdItensAtendidos * p.vlProduto).IsNull(0);
 				novoPedido.vlDesconto = Decimal.Zero;
-				novoPedido.vlTotalPedido = _valorTotal;
+				novoPedido.vlTotalPedido = valorTotal;
 				novoPedido.cdCaderno = carrinho.cdCaderno;
 				novoPedido.UserId = ssn.UserID;
 				novoPedido.dsHost = Environment.MachineName;
@@ -78,7 +78,7 @@ namespace Ecommerce.Models
 				// Cart lines that share the same product, price, points and flags become one order
 				// line, with their requested and served quantities added up. For example, two
 				// lines of 2 and 3 units at the same price become one line of 5.
-				var ListaItensAgrupados = listaItens.GroupBy(u => new
+				var listaItensAgrupados = listaItens.GroupBy(u => new
 				{
 					u.cdProduto,
 					u.nmProduto,
@@ -104,7 +104,7 @@ namespace Ecommerce.Models
 					g.Key.isPromocao
 				}).ToList();
 
-				var itensPedido = ListaItensAgrupados.Select(i => new tb_PedidoItem
+				var itensPedido = listaItensAgrupados.Select(i => new tb_PedidoItem
 				{
 					cdPedido = i.cdPedido,
 					cdProduto = i.cdProduto,
@@ -128,11 +128,11 @@ namespace Ecommerce.Models
 					throw new Exception("Nenhum item foi adicionado ao pedido!");
 
 				//SALVA ITENS KIT
-				foreach (var kit in ListaItensAgrupados.Where(p => p.isKit).ToList())
+				foreach (var kit in listaItensAgrupados.Where(p => p.isKit).ToList())
 				{
 					// Kit contents come from the catalogue (cdCaderno) of the cart and not from
 					// the cart lines. The price is the distributor price when the cart's customer
-					// type is 2 and the initial price otherwise.
+					// type is distributor and the initial price otherwise.
 					var itensKit = (from u in db.tb_CadernoItem
 									join i in db.tb_Produto on u.cdItemKit equals i.cdProduto
 									where u.cdProdutoKit == kit.cdProduto && u.cdCaderno == carrinho.cdCaderno
@@ -158,7 +158,7 @@ namespace Ecommerce.Models
 									cdProduto = u.cdProduto,
 									qtItemSolicitado = u.qtItemSolicitado,
 									vlPreco = u.vlPreco,
-									vlRateio = (decimal)u.vlRateio,
+									vlRateio = u.vlRateio,
 									dtRegistro = hoje
 								}
 							).ToList();
@@ -173,7 +173,7 @@ namespace Ecommerce.Models
 				var pp = new tb_PedidoPagamento();
 				pp.cdPedido = novoPedido.cdPedido;
 				pp.cdTipoPagamento = model.cdFormaPagamento;
-				pp.vlPagamento = _valorTotal;
+				pp.vlPagamento = valorTotal;
 				pp.dsObservacao = string.Empty;
 				pp.dtRegistro = hoje;
 				pp.idFormaPgCancelado = false;

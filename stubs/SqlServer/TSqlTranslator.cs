@@ -1,6 +1,6 @@
 // STAND-IN for SQL Server: turns the few T-SQL forms that the given SQL and the store-A model
 // send into SQLite SQL, at command level, so the given SQL stays as it is. The functions' logic
-// lives in the SQLite schema (Database/StoreA.sql) as views; here a call only becomes a filter
+// lives in the SQLite schema (database/StoreA.sql) as views; here a call only becomes a filter
 // on its view.
 using System.Data.Common;
 using System.Data.Entity.Infrastructure.Interception;

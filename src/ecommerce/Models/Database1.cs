@@ -3,7 +3,7 @@ using System.Data.Entity;
 
 namespace ecommerce.Models
 {
-    // Shop C's data: three code-first contexts on one database (Database/ShopC.sql), no initializer.
+    // Shop C's data: three code-first contexts on one database (database/ShopC.sql), no initializer.
 
     [Table("signups")]
     public class signup
